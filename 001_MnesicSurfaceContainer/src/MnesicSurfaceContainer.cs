@@ -25,3 +25,21 @@ namespace MnesicSurfaceContainer
         Evaluate,
     }
 }
+
+namespace MnesicSurfaceContainer
+{
+    /// <summary>
+    /// Options carried by the operation data; ScoreFunctionTerms are the bits of the score
+    /// function that pick which terms enter the score.
+    /// </summary>
+    public static class OperationOptions
+    {
+        public enum ScoreFunctionTerms : byte
+        {
+            TotalEnergy = 0x1,
+            TotalConsumption = 0x2,
+            AverageDistance = 0x4,
+            TotalSourceCount = 0x8,
+        }
+    }
+}

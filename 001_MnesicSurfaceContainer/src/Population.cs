@@ -393,16 +393,16 @@ namespace MnesicSurfaceContainer
                     threadsData.SurfaceIndex = surfaceIndex;
                     if (Genesis & ForceCopy)
                     {
-                        threadsData.MyData = new OperationCloneData((ScoreFunctions)this.ScoreFunction, this.ScoreParams, Example, this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
+                        threadsData.MyData = new OperationCloneData(this.ScoreFunction, this.ScoreParams, Example, this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
                         ++copyIndex;
                     }
                     else if (Genesis && !ForceCopy || surfaceIndex >= this.CrossOverPop + this.MutatePop + this.CopyPop)
                     {
-                        threadsData.MyData = new OperationGenesisData((ScoreFunctions)this.ScoreFunction, this.ScoreParams, this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
+                        threadsData.MyData = new OperationGenesisData(this.ScoreFunction, this.ScoreParams, this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
                     }
                     else if (surfaceIndex < this.CrossOverPop)
                     {
-                        threadsData.MyData = new OperationCrossOverData((ScoreFunctions)this.ScoreFunction, this.ScoreParams, this.CurrentPopulation[firstParent], this.CurrentPopulation[secondParent], this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
+                        threadsData.MyData = new OperationCrossOverData(this.ScoreFunction, this.ScoreParams, this.CurrentPopulation[firstParent], this.CurrentPopulation[secondParent], this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
                         // Each pair gets one child. When the second parent reaches parentLimit,
                         // the first parent moves up and the second restarts just after it.
                         ++secondParent;
@@ -414,14 +414,14 @@ namespace MnesicSurfaceContainer
                     }
                     else if (surfaceIndex < this.CrossOverPop + this.MutatePop)
                     {
-                        threadsData.MyData = new OperationMutateData((ScoreFunctions)this.ScoreFunction, this.ScoreParams, this.CurrentPopulation[mutateIndex], this.MutateStrength, this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
+                        threadsData.MyData = new OperationMutateData(this.ScoreFunction, this.ScoreParams, this.CurrentPopulation[mutateIndex], this.MutateStrength, this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
                         // Members 0 to MutatePop-1 of the sorted population are each mutated once.
                         ++mutateIndex;
                     }
                     else
                     {
                         // Copies are taken from the top, members 0 to CopyPop-1.
-                        threadsData.MyData = new OperationCloneData((ScoreFunctions)this.ScoreFunction, this.ScoreParams, this.CurrentPopulation[copyIndex], this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
+                        threadsData.MyData = new OperationCloneData(this.ScoreFunction, this.ScoreParams, this.CurrentPopulation[copyIndex], this.CPU_N_GPU, surfaceResultsArray[index], randomArray[index], this.DebugLogVerbosity);
                         ++copyIndex;
                     }
                     threadsDataListArray[index].Add(threadsData);
