@@ -289,7 +289,7 @@ public class CompareController : MonoBehaviour
 
                 // Uses the score function and parameters currently chosen in the genetics screen,
                 // so the comparison is scored the same way as there.
-                var MyData = new OperationData(OperationTypes.Surface, MyScore, MyParams, true, MyResults, new System.Random(), 0);
+                var MyData = new OperationData(OperationTypes.Evaluate, MyScore, MyParams, true, MyResults, new System.Random(), 0);
                 SecondarySurface.Execute(MyData);
             }
         }

@@ -402,7 +402,7 @@ public class GeneticsController : MonoBehaviour
     /// <summary>
     /// The selected surface can either be in the current population or in the kept ones
     /// </summary>
-    public void UpdateSurfaceStats(bool IAmKept, MnesicSurface[] NewNameIndex = null)
+    public void UpdateSurfaceStats(bool IAmKept, params MnesicSurface[] NewNameIndex)
     {
         if(NewNameIndex != null)
         {
@@ -949,7 +949,7 @@ public class GeneticsController : MonoBehaviour
     }
 
     // this is to try and separate the Debug.Log to avoid crashes and bring them back to the execution thread
-    public void AppendToConsole(string Message, GlobalUtilities.Severities Criticality, int ErrorCode = 0)
+    public void AppendToConsole(string Message, GlobalUtilities.Severities Criticality = GlobalUtilities.Severities.Info, int ErrorCode = 0)
     {
         if (PrevMessage != Message)
         {

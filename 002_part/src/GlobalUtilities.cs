@@ -381,7 +381,7 @@ public class GlobalUtilities : MonoBehaviour
     /// Transparency is between 0 and 1, and Alpha is cut down to a whole step of 1/255. For
     /// example, 0.5 gives 127, which is an alpha of about 0.498.
     /// </summary>
-    public Color GetColor(ColorCode Code, float Transparency)
+    public Color GetColor(ColorCode Code, float Transparency = 1)
     {
         int Alpha = (int)(255f * Transparency);
         switch (Code)

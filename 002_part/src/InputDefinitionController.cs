@@ -447,9 +447,8 @@ public class InputDefinitionController : MonoBehaviour
             MnesicSurface.MyInput.ClearFrames();
             foreach (Transform CurrTrans in SelectedImagesContents.transform)
             {
-                // The path is built with a backslash here, while CheckFrame elsewhere is given a
-                // forward slash; the order of sibling rows decides the frame order.
-                MnesicSurface.MyInput.AddFrameToPosition(CurrentInputPath + "\\" + CurrTrans.name);
+                // The order of sibling rows decides the frame order.
+                MnesicSurface.MyInput.AddFrameToPosition(CurrentInputPath + "/" + CurrTrans.name);
             }
             // int.Parse throws on an empty or non-numeric steps field; the catch below then ends
             // the build silently, leaving the frames cleared or only partly added.

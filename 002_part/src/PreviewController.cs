@@ -286,7 +286,7 @@ public class PreviewController : MonoBehaviour
 
 				// Evaluation starts here. Update polls LastEvaluated against the input's
 				// LastModified to find out when it is done, and only then calls SetSurface.
-				OperationData MyOperationData = new OperationData(OperationTypes.GenerateMap, MyScoreFunction, MyScoreParameters, true, MyMap, new System.Random(), 0);
+				OperationData MyOperationData = new OperationData(OperationTypes.Evaluate, MyScoreFunction, MyScoreParameters, true, MyMap, new System.Random(), 0);
 				//Perform the operation
 				MySurface.Execute(MyOperationData);
 			}	//we already have results

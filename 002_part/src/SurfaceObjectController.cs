@@ -219,7 +219,7 @@ public class SurfaceObjectController : MonoBehaviour
         UpdateNeurons(Step, true);
     }
 
-    public void SetVisibilities(bool ShowImage, bool ShowVectors, bool ShowNeurons, bool Showillustration, int Step)
+    public void SetVisibilities(bool ShowImage, bool ShowVectors, bool ShowNeurons, bool Showillustration, int Step = 0)
     {
         ImageShowing = ShowImage;
         VectorsShowing = ShowVectors;
