@@ -7,28 +7,23 @@ public class A_StartPanelsSaveInfoTests
     [Fact]
     public void A1_FirstStartAppliesDefaultsAndReportsNoGpu()
     {
-        var Run = new PlayerRun(Images.TempDir(), @"wait 0.5
-click ButtonMnesicSurface
-wait 0.3
-print SurfacePanel
-click ButtonInputDefinition
-wait 0.3
-print Input_StepsPerFrame
-click ButtonGeneticParams
-wait 0.3
-print GeneticsPanel
-");
-        foreach (var Axis in new[] { "X", "Y", "Z" })
-            Run.Has("Surface_" + Axis + "Size/InputField", "text=\"3\"");
-        Run.Has("Input_StepsPerFrame/InputField", "text=\"20\"");
-        Run.Has("Genetics_Population/InputField", "text=\"50\"");
-        Run.Has("Surface_Message", "No CUDA compatible GPU found");
-        Run.Has("RadioCS", "button=Disabled");
-        Run.Has("RadioCPP", "button=Disabled");
-        Run.Has("Surface_Streams/InputField", "readonly");
-        // The population exists: Reset is enabled once the GPU check has made it.
-        Run.Has("Genetics_ResetPopulation", "button=Unlit");
-        Assert.DoesNotContain("Exception", Run.Output);
+        using (var Player = new PlayerSession())
+        {
+            Player.Do("click ButtonMnesicSurface");
+            foreach (var Axis in new[] { "X", "Y", "Z" })
+                Player.Has("Surface_" + Axis + "Size/InputField", "text=\"3\"");
+            Player.Has("Surface_Message", "No CUDA compatible GPU found");
+            Player.Has("RadioCS", "button=Disabled");
+            Player.Has("RadioCPP", "button=Disabled");
+            Player.Has("Surface_Streams/InputField", "readonly");
+            Player.Do("click ButtonInputDefinition");
+            Player.Has("Input_StepsPerFrame/InputField", "text=\"20\"");
+            Player.Do("click ButtonGeneticParams");
+            Player.Has("Genetics_Population/InputField", "text=\"50\"");
+            // Reset is enabled once the GPU check has made the population.
+            Player.Has("Genetics_ResetPopulation", "button=Unlit");
+            Assert.DoesNotContain("Exception", Player.Output);
+        }
     }
 
     [Fact]
@@ -36,60 +31,54 @@ print GeneticsPanel
     {
         var Buttons = new[] { "ButtonInputDefinition", "ButtonMnesicSurface", "ButtonGeneticParams", "ButtonPreview", "ButtonCompare" };
         var Panels = new[] { "InputPanel", "SurfacePanel", "GeneticsPanel", "PreviewPanel", "ComparePanel" };
-        var Script = "wait 0.5\n";
-        foreach (var Button in Buttons)
-            Script += "click " + Button + "\nwait 0.5\nprint ActionPanel\n" + string.Join("", Panels.Select(P => "print " + P + "\n"));
-        Script += "click ButtonCompare\nwait 0.5\nprint ActionPanel\nprint ComparePanel\n";
-        var Blocks = new PlayerRun(Images.TempDir(), Script).Output.Split(new[] { "--\n" }, System.StringSplitOptions.None);
-        for (var I = 0; I < Buttons.Length; I++)
+        using (var Player = new PlayerSession())
         {
-            var Bar = Blocks[I * 6];
-            foreach (var Other in Buttons)
-                Assert.Contains(Other + ": button=" + (Other == Buttons[I] ? "Lit" : "Unlit"), Bar);
-            for (var J = 0; J < Panels.Length; J++)
-                Assert.Equal(I == J, Blocks[I * 6 + 1 + J].Contains("/" + Panels[J] + "/"));
+            for (var I = 0; I < Buttons.Length; I++)
+            {
+                Player.Do("click " + Buttons[I] + "\nwait 0.5");
+                var Bar = Player.Print("ActionPanel");
+                foreach (var Other in Buttons)
+                    Assert.Contains(Bar, L => L.EndsWith(Other + ": button=" + (Other == Buttons[I] ? "Lit" : "Unlit")));
+                for (var J = 0; J < Panels.Length; J++)
+                    Assert.Equal(I == J, Player.Print(Panels[J]).Length > 0);
+            }
+            Player.Do("click ButtonCompare\nwait 0.5");
+            Player.Has("ButtonCompare", "button=Unlit");
+            Assert.Empty(Player.Print("ComparePanel"));
         }
-        Assert.Contains("ButtonCompare: button=Unlit", Blocks[30]);
-        Assert.DoesNotContain("ComparePanel", Blocks[31]);
     }
 
     [Fact]
     public void A8_SavedSettingsAreBackAfterARestart()
     {
-        var Data = Images.TempDir();
-        new PlayerRun(Data, @"wait 0.5
-click ButtonMnesicSurface
-wait 0.3
-type Surface_XSize/InputField 4
-click ButtonGeneticParams
-wait 0.3
-type Genetics_Generations/InputField 7
-click ButtonSave
-wait 0.2
-");
+        string Data;
+        using (var Player = new PlayerSession())
+        {
+            Data = Player.Data;
+            Player.Do("click ButtonMnesicSurface\ntype Surface_XSize/InputField 4\nclick ButtonGeneticParams\ntype Genetics_Generations/InputField 7\nclick ButtonSave");
+            Player.Finish();
+        }
         Assert.True(File.Exists(Path.Combine(Data, "Saves", "SaveState")));
-        var Run = new PlayerRun(Data, @"wait 0.5
-click ButtonMnesicSurface
-wait 0.3
-print Surface_XSize
-print Surface_TotalNeurons
-click ButtonGeneticParams
-wait 0.3
-print Genetics_Generations
-");
-        Run.Has("Surface_XSize/InputField", "text=\"4\"");
-        Run.Has("Surface_TotalNeurons/Value", "text=\"36\"");
-        Run.Has("Genetics_Generations/InputField", "text=\"7\"");
+        using (var Player = new PlayerSession(Data))
+        {
+            Player.Do("click ButtonMnesicSurface");
+            Player.Has("Surface_XSize/InputField", "text=\"4\"");
+            Player.Has("Surface_TotalNeurons/Value", "text=\"36\"");
+            Player.Do("click ButtonGeneticParams");
+            Player.Has("Genetics_Generations/InputField", "text=\"7\"");
+        }
     }
 
     [Fact]
     public void A9_InfoWritesAndOpensTheDocumentAndExitQuits()
     {
-        var Data = Images.TempDir();
-        var Run = new PlayerRun(Data, "wait 0.5\nclick ButtonInfo\nwait 0.2\nclick ButtonExit\n", KeepInputOpen: true, Seconds: 60);
-        Assert.Equal(0, Run.ExitCode);
-        var Document = Directory.GetFiles(Path.Combine(Data, "Resources"), "*.pdf").Single();
-        Assert.StartsWith("%PDF", File.ReadAllText(Document));
-        Assert.Contains("OpenURL: " + Document.Replace('\\', '/'), Run.Output);
+        using (var Player = new PlayerSession())
+        {
+            Player.Do("click ButtonInfo\nwait 0.2\nclick ButtonExit");
+            Assert.Equal(0, Player.Finish(CloseInput: false));
+            var Document = Directory.GetFiles(Path.Combine(Player.Data, "Resources"), "*.pdf").Single();
+            Assert.StartsWith("%PDF", File.ReadAllText(Document));
+            Assert.Contains("OpenURL: " + Document.Replace('\\', '/'), Player.Output);
+        }
     }
 }

@@ -19,6 +19,7 @@ public static class Player
 {
     const float FrameTime = 1 / 60f;
     static Scene MyScene;
+    static GlobalUtilities Colors;
     static GameObject Hovered;
     static float Waiting;
 
@@ -31,6 +32,7 @@ public static class Player
 
         AppDomain.CurrentDomain.UnhandledException += (Sender, Error) => Debug.LogException((Exception)Error.ExceptionObject);
         MyScene = new Scene();
+        Colors = MyScene.Controller.GetComponent<GlobalUtilities>();
         PlayerLoop.Load();
 
         var Actions = new BlockingCollection<string>();
@@ -230,7 +232,7 @@ public static class Player
     {
         var Parts = new List<string>();
         var Label = Go.GetComponent<Text>();
-        if (Label != null) Parts.Add("text=\"" + Label.text.Replace("\n", "\\n") + "\"");
+        if (Label != null) Parts.Add("text=\"" + Label.text.Replace("\n", "\\n") + "\"" + (Label.color == Color.white ? "" : " color=" + Colors.GetColorIndex(Label.color)));
         var Field = Go.GetComponent<InputField>();
         if (Field != null) Parts.Add("text=\"" + Field.text + "\"" + (Field.interactable ? "" : " readonly"));
         var Bar = Go.GetComponent<Slider>();
@@ -239,6 +241,17 @@ public static class Player
         if (Basic != null) Parts.Add("button=" + Basic.MyButtonState);
         var States = Go.GetComponent<InternalButtonStates>();
         if (States != null) Parts.Add("states=" + States.GetState());
+        var Plot = Go.GetComponent<SimplestPlot>();
+        if (Plot != null)
+            Parts.Add("plot=" + Plot.MyPlotType + " series=" + string.Join(",", Plot.MyPlotType == SimplestPlot.PlotType.TimeSeries ? Plot.SeriesPlotY.Select(S => S.YValues.Length)
+                : Plot.MyPlotType == SimplestPlot.PlotType.PhaseSpace ? Plot.PhaseSpacePlot.Select(S => S.YValues.Length) : Plot.DistributionPlot.Select(D => D.Values.Length)) + " cursor=" + Plot.CursorColumn);
+        foreach (var Shown in Go.GetComponents().OfType<Renderer>())
+        {
+            var Line = Shown as LineRenderer;
+            Parts.Add((Line != null ? "vector=" + Line.GetPosition(0) + " " : "") + "shown=" + Shown.enabled
+                + (Line == null ? " color=" + Shown.material.color : "") + (Shown.material.mainTexture == null ? "" : " texture=" + Shown.material.mainTexture.width + "x" + Shown.material.mainTexture.height));
+        }
+        if (Go.transform.parent == null) Parts.Add("position=" + Go.transform.position + " rotation=" + Go.transform.eulerAngles);
         if (Parts.Count > 0) Console.WriteLine(PathOf(Go) + ": " + string.Join(" ", Parts));
     }
 }

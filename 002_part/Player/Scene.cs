@@ -140,9 +140,9 @@ public class Scene
     }
 
     /// <summary>An InputField; with bounds it gets an InputChecker (Int: integer; bounds inclusive where said).</summary>
-    GameObject Field(GameObject Parent, string Value, Action Changed, bool Int = true, float? Min = null, float? Max = null, bool MinEquals = false, bool MaxEquals = false)
+    GameObject Field(GameObject Parent, string Value, Action Changed, bool Int = true, float? Min = null, float? Max = null, bool MinEquals = false, bool MaxEquals = false, string Name = "InputField")
     {
-        var Go = Make("InputField", Parent, typeof(InputField), typeof(EventTrigger));
+        var Go = Make(Name, Parent, typeof(InputField), typeof(EventTrigger));
         var Field = Go.GetComponent<InputField>();
         Field.text = Value;
         if (Changed != null) On(Go, EventTriggerType.EndDrag, Changed);
@@ -256,8 +256,8 @@ public class Scene
         Row(Panel, "Surface_AngleDistributionBins", Go => Field(Go, "36", Params, true, 0, 36, false, true));
         Row(Panel, "Surface_ActivationFunction", Go => Button("Surface_ActivationFunctionButton", Go, false, 3));
         Row(Panel, "Surface_MaxActivationEndurance", Go => Field(Go, "20", Params, true, 3, 100, true, true));
-        var Refractory = Row(Panel, "Surface_MinMaxRefractory", Go => Field(Go, "3", () => { Controller.SetMinmaxRefactory(true); Params(); }, true, 1, 10, true, true));
-        Field(Refractory, "10", () => { Controller.SetMinmaxRefactory(false); Params(); }, true, 3, 100, true, true);
+        var Refractory = Row(Panel, "Surface_MinMaxRefractory", Go => Field(Go, "3", () => { Controller.SetMinmaxRefactory(true); Params(); }, true, 1, 10, true, true, "Min"));
+        Field(Refractory, "10", () => { Controller.SetMinmaxRefactory(false); Params(); }, true, 3, 100, true, true, "Max");
         Row(Panel, "Surface_ActivationThreshold", Go => Field(Go, "0.5", Params, false, 0, 1, true, false));
         Row(Panel, "Surface_CurrentDensityMagnitude", Go => Field(Go, "1", Params, false, 0, 1, false, true));
         foreach (var Name in new[] { "Surface_TotalNeurons", "Surface_MemoryPerNeuron", "Surface_TotalSteps", "Surface_MemoryPerSurface", "Surface_TotalMemory", "Surface_GPUCard", "Surface_GPUDrivers" })

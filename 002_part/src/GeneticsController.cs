@@ -519,7 +519,8 @@ public class GeneticsController : MonoBehaviour
         // The slider value is scaled down by 1000, so a slider at 50 passes 0.05.
         float MutationStr = MutationsStrSlider.value/1000;
         int Threads = Int32.Parse(ThreadsInput.text);
-        bool AmICPU = RadioCPU.MyButtonState == BasicButton.ButtonStates.Lit;
+        // Only an unlit CPU radio means the GPU was chosen; without a GPU both radios are disabled.
+        bool AmICPU = RadioCPU.MyButtonState != BasicButton.ButtonStates.Unlit;
         int Streams = Int32.Parse(SurfaceDefinitionControllerScript.StreamsInput.text);
 
         GlobalControllerScript.MyPopulation.ResetPopulations(Pop, Crossover, Mutation, Copy, New, MutationStr, Threads, Streams, GetMyScoreFunction(), GetMyScoreParams(), AmICPU);
@@ -547,7 +548,7 @@ public class GeneticsController : MonoBehaviour
         int Threads = Int32.Parse(ThreadsInput.text);
         int ScoreFunction = GetMyScoreFunction();
         float[] ScoreParams = GetMyScoreParams();
-        bool AmICPU = RadioCPU.MyButtonState == BasicButton.ButtonStates.Lit;
+        bool AmICPU = RadioCPU.MyButtonState != BasicButton.ButtonStates.Unlit;
         int Streams = Int32.Parse(SurfaceDefinitionControllerScript.StreamsInput.text);
 
         AcDeActivateWithExample(true);
@@ -578,7 +579,7 @@ public class GeneticsController : MonoBehaviour
         int Threads = Int32.Parse(ThreadsInput.text);
         int ScoreFunction = GetMyScoreFunction();
         float[] ScoreParams = GetMyScoreParams();
-        bool AmICPU = RadioCPU.MyButtonState == BasicButton.ButtonStates.Lit;
+        bool AmICPU = RadioCPU.MyButtonState != BasicButton.ButtonStates.Unlit;
         int Streams = Int32.Parse(SurfaceDefinitionControllerScript.StreamsInput.text);
 
         GlobalControllerScript.MyPopulation.StepOnce(Pop, Crossover, Mutation, Copy, New, MutationStr, Threads, Streams, ScoreFunction, ScoreParams, AmICPU);
@@ -612,7 +613,7 @@ public class GeneticsController : MonoBehaviour
             int Threads = Int32.Parse(ThreadsInput.text);
             int ScoreFunction = GetMyScoreFunction();
             float[] ScoreParams = GetMyScoreParams();
-            bool AmICPU = RadioCPU.MyButtonState == BasicButton.ButtonStates.Lit;
+            bool AmICPU = RadioCPU.MyButtonState != BasicButton.ButtonStates.Unlit;
             int Streams = Int32.Parse(SurfaceDefinitionControllerScript.StreamsInput.text);
             int GensMax = Int32.Parse(GenerationsInput.text);
 

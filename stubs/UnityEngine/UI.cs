@@ -21,11 +21,21 @@ namespace UnityEngine.Events
         internal UnityEventBase CloneWith(Func<object, object> Remap)
         {
             var Copy = (UnityEventBase)MemberwiseClone();
-            Copy.Listeners = Listeners.Select(Listener =>
-                Listener.Target is Object && Remap(Listener.Target) != Listener.Target
-                    ? Delegate.CreateDelegate(Listener.GetType(), Remap(Listener.Target), Listener.Method)
-                    : Listener).ToList();
+            Copy.Listeners = Listeners.Select(Listener => (Delegate)Retarget(Listener, Remap)).ToList();
             return Copy;
+        }
+
+        /// <summary>Follows delegates and the closures they capture down to the objects they call.</summary>
+        static object Retarget(object Target, Func<object, object> Remap)
+        {
+            if (Target is Object) return Remap(Target);
+            if (Target is Delegate Call)
+                return Call.Target == null ? Call : Delegate.CreateDelegate(Call.GetType(), Retarget(Call.Target, Remap), Call.Method);
+            if (Target == null || !Target.GetType().IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) return Target;
+            var Closure = typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Target, null);
+            foreach (var Field in Closure.GetType().GetFields())
+                Field.SetValue(Closure, Retarget(Field.GetValue(Closure), Remap));
+            return Closure;
         }
     }
 
