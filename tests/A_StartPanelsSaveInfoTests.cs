@@ -49,13 +49,17 @@ public class A_StartPanelsSaveInfoTests
     }
 
     [Fact]
-    public void A8_SavedSettingsAreBackAfterARestart()
+    public void A8_SavedSettingsAndKeptSurfacesAreBackAfterARestart()
     {
-        string Data;
-        using (var Player = new PlayerSession())
+        string Data, Kept;
+        using (var Player = new PlayerSession(A_InputSurfaceGeneticsTests.DataWithImages()))
         {
             Data = Player.Data;
-            Player.Do("click ButtonMnesicSurface\ntype Surface_XSize/InputField 4\nclick ButtonGeneticParams\ntype Genetics_Generations/InputField 7\nclick ButtonSave");
+            A_InputSurfaceGeneticsTests.KeepInput(Player);
+            A_InputSurfaceGeneticsTests.ResetPopulation(Player);
+            Kept = Player.Rows("Genetics_SurfacesVolatile")[0];
+            Player.Do("click Genetics_SurfacesVolatile/" + Kept + "/Keep\ntype Genetics_Generations/InputField 7");
+            Player.Do("click ButtonMnesicSurface\ntype Surface_XSize/InputField 4\nclick ButtonSave");
             Player.Finish();
         }
         Assert.True(File.Exists(Path.Combine(Data, "Saves", "SaveState")));
@@ -66,6 +70,7 @@ public class A_StartPanelsSaveInfoTests
             Player.Has("Surface_TotalNeurons/Value", "text=\"36\"");
             Player.Do("click ButtonGeneticParams");
             Player.Has("Genetics_Generations/InputField", "text=\"7\"");
+            Assert.Equal(new[] { Kept }, Player.Rows("Genetics_SurfacesKept"));
         }
     }
 

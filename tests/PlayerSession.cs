@@ -51,10 +51,11 @@ public sealed class PlayerSession : IDisposable
         return Printed.ToArray();
     }
 
-    /// <summary>The printed line of the object whose path ends with PathEnd ("" if none).</summary>
-    public string Line(string PathEnd)
+    /// <summary>The printed line of the object PATH names ("" if none).</summary>
+    public string Line(string Path)
     {
-        return Print(PathEnd).LastOrDefault(L => L.Contains(PathEnd + ": ")) ?? "";
+        var Name = "/" + Path.Split('/').Last() + ": ";
+        return Print(Path).FirstOrDefault(L => L.Contains(Name)) ?? "";
     }
 
     public void Has(string PathEnd, string Expected)
