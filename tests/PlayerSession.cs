@@ -54,8 +54,8 @@ public sealed class PlayerSession : IDisposable
     /// <summary>The printed line of the object PATH names ("" if none).</summary>
     public string Line(string Path)
     {
-        var Name = "/" + Path.Split('/').Last() + ": ";
-        return Print(Path).FirstOrDefault(L => L.Contains(Name)) ?? "";
+        var Name = Path.Split('/').Last();
+        return Print(Path).FirstOrDefault(L => L.Split(new[] { ": " }, 2, StringSplitOptions.None)[0].Split('/').Last() == Name) ?? "";
     }
 
     public void Has(string PathEnd, string Expected)

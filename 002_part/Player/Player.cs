@@ -138,6 +138,7 @@ public static class Player
         catch (ArgumentException Error)
         {
             Console.WriteLine(Error.Message);
+            if (Words[0] == "print") Console.WriteLine("--");
         }
         catch (Exception Error)
         {
@@ -201,9 +202,16 @@ public static class Player
 
     /// <summary>
     /// An object by its name, or by names joined by '/' that end at it, each an ancestor of the
-    /// next; prefabs are not part of the scene.
+    /// next; prefabs are not part of the scene. Only shown objects can be acted on.
     /// </summary>
     static GameObject Find(string[] Words, int Index)
+    {
+        var Found = FindAny(Words, Index);
+        if (!Found.activeInHierarchy && Words[0] != "print") throw new ArgumentException("not shown: " + Words[Index]);
+        return Found;
+    }
+
+    static GameObject FindAny(string[] Words, int Index)
     {
         if (Words.Length <= Index) throw new ArgumentException("missing path");
         var Names = Words[Index].Split('/');
@@ -233,6 +241,8 @@ public static class Player
         var Parts = new List<string>();
         var Label = Go.GetComponent<Text>();
         if (Label != null) Parts.Add("text=\"" + Label.text.Replace("\n", "\\n") + "\"" + (Label.color == Color.white ? "" : " color=" + Colors.GetColorIndex(Label.color)));
+        var Picture = Go.GetComponent<Image>();
+        if (Picture != null && Picture.color != Color.white) Parts.Add("color=" + Colors.GetColorIndex(Picture.color));
         var Field = Go.GetComponent<InputField>();
         if (Field != null) Parts.Add("text=\"" + Field.text + "\"" + (Field.interactable ? "" : " readonly"));
         var Bar = Go.GetComponent<Slider>();
@@ -243,8 +253,12 @@ public static class Player
         if (States != null) Parts.Add("states=" + States.GetState());
         var Plot = Go.GetComponent<SimplestPlot>();
         if (Plot != null)
-            Parts.Add("plot=" + Plot.MyPlotType + " series=" + string.Join(",", Plot.MyPlotType == SimplestPlot.PlotType.TimeSeries ? Plot.SeriesPlotY.Select(S => S.YValues.Length)
-                : Plot.MyPlotType == SimplestPlot.PlotType.PhaseSpace ? Plot.PhaseSpacePlot.Select(S => S.YValues.Length) : Plot.DistributionPlot.Select(D => D.Values.Length)) + " cursor=" + Plot.CursorColumn);
+        {
+            var Series = Plot.MyPlotType == SimplestPlot.PlotType.TimeSeries ? Plot.SeriesPlotY.Select(S => S.YValues)
+                : Plot.MyPlotType == SimplestPlot.PlotType.PhaseSpace ? Plot.PhaseSpacePlot.Select(S => S.YValues) : Plot.DistributionPlot.Select(D => D.Values);
+            Parts.Add("anchors=" + ((RectTransform)Go.transform).anchorMin + "-" + ((RectTransform)Go.transform).anchorMax + " plot=" + Plot.MyPlotType
+                + " series=" + string.Join(",", Series.Select(Y => Y.Length)) + " max=" + string.Join(",", Series.Select(Y => Y.DefaultIfEmpty(0).Max().ToString("0.##", CultureInfo.InvariantCulture))) + " cursor=" + Plot.CursorColumn);
+        }
         foreach (var Shown in Go.GetComponents().OfType<Renderer>())
         {
             var Line = Shown as LineRenderer;

@@ -24,7 +24,7 @@ namespace UnityEngine
             return Copy;
         }
 
-        /// <summary>Deferred to the end of the frame; the object stays a child until then.</summary>
+        /// <summary>Deferred to the end of the frame's Update or LateUpdate; the object stays a child until then.</summary>
         public static void Destroy(Object Target)
         {
             if (Target is GameObject Go) PlayerLoop.Doomed.Add(Go);
@@ -280,7 +280,7 @@ namespace UnityEngine
     /// <summary>
     /// The frame loop the host drives: Awake when a component first becomes active, Start before
     /// its first Update, then Update and LateUpdate of the enabled components of active objects,
-    /// then the deferred destroys. A script's exception is logged and the frame goes on.
+    /// each followed by the destroys deferred during it. A script's exception is logged and the frame goes on.
     /// </summary>
     public static class PlayerLoop
     {
@@ -329,12 +329,22 @@ namespace UnityEngine
             Time.deltaTime = DeltaTime;
             foreach (var Part in ActiveComponents().OfType<Behaviour>().Where(B => B.enabled && !B.Started))
             {
+                if (!Part.gameObject.activeInHierarchy) continue;
                 Part.Started = true;
                 Call(Part, "Start");
             }
             foreach (var Phase in new[] { "Update", "LateUpdate" })
+            {
                 foreach (var Part in ActiveComponents().OfType<Behaviour>().Where(B => B.enabled && B.Started && B.gameObject.activeInHierarchy))
                     Call(Part, Phase);
+                DestroyDoomed();
+            }
+            Input.EndFrame();
+        }
+
+        /// <summary>Objects destroyed during the frame's Update go before its LateUpdate, the rest at its end.</summary>
+        static void DestroyDoomed()
+        {
             foreach (var Go in Doomed.ToArray())
             {
                 Go.Destroyed = true;
@@ -342,7 +352,6 @@ namespace UnityEngine
                 Roots.Remove(Go);
             }
             Doomed.Clear();
-            Input.EndFrame();
         }
 
         static readonly Dictionary<Tuple<Type, string>, MethodInfo> Methods = new Dictionary<Tuple<Type, string>, MethodInfo>();
