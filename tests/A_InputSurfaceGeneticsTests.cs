@@ -132,11 +132,10 @@ public class A_InputSurfaceGeneticsTests
             ResetPopulation(Player);
             var Rows = Player.Rows("Genetics_SurfacesVolatile");
             Assert.Equal(10, Rows.Length);
-            var Best = Rows[0].Split('_')[1];
-            Player.Has("Genetics_HighestScore/Value", "text=\"" + float.Parse(Best).ToString("0.00") + "\"");
+            Player.HasScoreOf("Genetics_HighestScore/Value", Rows[0]);
             Player.Has("Genetics_CurrentGeneration/Value", "text=\"0\"");
             Player.Do("click Genetics_SurfacesVolatile/" + Rows[0] + "/Name");
-            Player.Has("Genetics_Score/Value", "text=\"" + float.Parse(Best).ToString("0.00") + "\"");
+            Player.HasScoreOf("Genetics_Score/Value", Rows[0]);
             Assert.DoesNotContain("\"-\"", Player.Line("Genetics_SurfaceEnergy/Value"));
 
             Player.Do("click Genetics_StepButton");

@@ -124,7 +124,7 @@ public class A_PreviewCompareMouseTests
             var Population = Player.Rows("Genetics_SurfacesVolatile");
             Player.Do("click Genetics_SurfacesVolatile/" + Population[3] + "/Name\nkey down\nwait 0.1");
             Player.Has("Genetics_SurfacesVolatile/" + Population[4] + "/Name", "color=");
-            Player.Has("Genetics_Score/Value", "text=\"" + float.Parse(Population[4].Split('_')[1]).ToString("0.00") + "\"");
+            Player.HasScoreOf("Genetics_Score/Value", Population[4]);
 
             Player.Do("click ButtonGeneticParams\nwait 0.5\nmouse down 0\nmouse move 10 0\nmouse up 0");
             Player.Has("3DObjectMain", "rotation=(340.00, 285.00, 0.00)");

@@ -63,6 +63,13 @@ public sealed class PlayerSession : IDisposable
         Assert.Contains(Expected, Line(PathEnd));
     }
 
+    /// <summary>The number a Text of PATH shows is the score in a surface's name, to its two decimals.</summary>
+    public void HasScoreOf(string Path, string SurfaceName)
+    {
+        var Shown = float.Parse(Line(Path).Split('"')[1]);
+        Assert.InRange(float.Parse(SurfaceName.Split('_')[1]) - Shown, -0.0051f, 0.0051f);
+    }
+
     /// <summary>Waits (the frames going on) until the line of PathEnd holds Expected.</summary>
     public string WaitFor(string PathEnd, string Expected, int Seconds = 60)
     {

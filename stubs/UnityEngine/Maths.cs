@@ -4,6 +4,11 @@ using System;
 
 namespace UnityEngine
 {
+    static class Format
+    {
+        public static readonly System.Globalization.CultureInfo Invariant = System.Globalization.CultureInfo.InvariantCulture;
+    }
+
     public struct Vector2
     {
         public float x, y;
@@ -17,7 +22,7 @@ namespace UnityEngine
         public static Vector2 Scale(Vector2 A, Vector2 B) { return new Vector2(A.x * B.x, A.y * B.y); }
         public static Vector2 Lerp(Vector2 A, Vector2 B, float T) { return A + (B - A) * Mathf.Clamp01(T); }
         public static float Distance(Vector2 A, Vector2 B) { return (A - B).magnitude; }
-        public override string ToString() { return "(" + x.ToString("0.00") + ", " + y.ToString("0.00") + ")"; }
+        public override string ToString() { return "(" + x.ToString("0.00", Format.Invariant) + ", " + y.ToString("0.00", Format.Invariant) + ")"; }
     }
 
     public struct Vector3
@@ -34,7 +39,7 @@ namespace UnityEngine
         public static Vector3 Scale(Vector3 A, Vector3 B) { return new Vector3(A.x * B.x, A.y * B.y, A.z * B.z); }
         public static Vector3 Lerp(Vector3 A, Vector3 B, float T) { return A + (B - A) * Mathf.Clamp01(T); }
         public static float Distance(Vector3 A, Vector3 B) { return (A - B).magnitude; }
-        public override string ToString() { return "(" + x.ToString("0.00") + ", " + y.ToString("0.00") + ", " + z.ToString("0.00") + ")"; }
+        public override string ToString() { return "(" + x.ToString("0.00", Format.Invariant) + ", " + y.ToString("0.00", Format.Invariant) + ", " + z.ToString("0.00", Format.Invariant) + ")"; }
     }
 
     public struct Quaternion
@@ -119,7 +124,7 @@ namespace UnityEngine
             T = Mathf.Clamp01(T);
             return new Color(A.r + (B.r - A.r) * T, A.g + (B.g - A.g) * T, A.b + (B.b - A.b) * T, A.a + (B.a - A.a) * T);
         }
-        public override string ToString() { return "RGBA(" + r.ToString("0.000") + ", " + g.ToString("0.000") + ", " + b.ToString("0.000") + ", " + a.ToString("0.000") + ")"; }
+        public override string ToString() { return "RGBA(" + r.ToString("0.000", Format.Invariant) + ", " + g.ToString("0.000", Format.Invariant) + ", " + b.ToString("0.000", Format.Invariant) + ", " + a.ToString("0.000", Format.Invariant) + ")"; }
     }
 
     public struct GradientColorKey
