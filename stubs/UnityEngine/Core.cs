@@ -39,7 +39,6 @@ namespace UnityEngine
         bool Active = true;
         internal bool Destroyed;
         public Transform transform { get; private set; }
-        public GameObject gameObject { get { return this; } }
         public override string name { get; set; }
 
         public GameObject(string Name = "GameObject", params Type[] ComponentTypes)
@@ -71,7 +70,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return Components.OfType<T>().FirstOrDefault(); }
-        public Component GetComponent(Type ComponentType) { return Components.FirstOrDefault(ComponentType.IsInstanceOfType); }
         public IEnumerable<Component> GetComponents() { return Components.ToArray(); }
 
         public bool activeSelf { get { return Active; } }
@@ -209,7 +207,7 @@ namespace UnityEngine
             set { localRotation = Parent == null ? value : Quaternion.Inverse(Parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
 
         public Vector3 position
         {

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, Return, UpArrow, DownArrow, KeypadEnter }
+    public enum KeyCode { None, KeypadEnter }
 
     public static class Input
     {
@@ -18,7 +18,7 @@ namespace UnityEngine
         public static Vector3 mousePosition;
 
         public static bool GetKeyDown(string Name) { return KeysDown.Contains(Name); }
-        public static bool GetKeyDown(KeyCode Key) { return Key == KeyCode.KeypadEnter ? KeysDown.Contains("[enter]") : KeysDown.Contains(Key.ToString().ToLowerInvariant()); }
+        public static bool GetKeyDown(KeyCode Key) { return Key == KeyCode.KeypadEnter && KeysDown.Contains("[enter]"); }
         public static bool GetButtonDown(string Name) { return ButtonsDown.Contains(Name); }
         public static bool GetButtonUp(string Name) { return ButtonsUp.Contains(Name); }
         public static bool GetButton(string Name) { return ButtonsHeld.Contains(Name); }

@@ -112,7 +112,6 @@ namespace UnityEngine
         public Color(float R, float G, float B, float A = 1) { r = R; g = G; b = B; a = A; }
         public static Color white { get { return new Color(1, 1, 1); } }
         public static Color black { get { return new Color(0, 0, 0); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
         public static Color cyan { get { return new Color(0, 1, 1); } }
         public static Color yellow { get { return new Color(1, 0.92156863f, 0.015686275f); } }
         public static bool operator ==(Color A, Color B) { return A.r == B.r && A.g == B.g && A.b == B.b && A.a == B.a; }

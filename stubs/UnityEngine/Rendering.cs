@@ -35,9 +35,6 @@ namespace UnityEngine
             Pixels = (Color[])Colors.Clone();
         }
 
-        public void SetPixel(int X, int Y, Color Col) { if (X >= 0 && Y >= 0 && X < width && Y < height) Pixels[Y * width + X] = Col; }
-        public Color GetPixel(int X, int Y) { return Pixels[Y * width + X]; }
-        public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
         public void Apply() { }
     }
 
@@ -55,7 +52,6 @@ namespace UnityEngine
         public Material material
         {
             get { return Own ?? (Own = new Material(sharedMaterial)); }
-            set { Own = value; }
         }
 
         internal override void OnCloned() { Own = null; }
@@ -68,10 +64,9 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] Positions = new Vector3[2];
-        public Color startColor = Color.white, endColor = Color.white;
+        public Color endColor = Color.white;
         public float widthMultiplier = 1;
 
-        public int positionCount { get { return Positions.Length; } }
         public void SetPositions(Vector3[] NewPositions) { Positions = (Vector3[])NewPositions.Clone(); }
         public Vector3 GetPosition(int Index) { return Positions[Index]; }
 

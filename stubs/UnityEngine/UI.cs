@@ -15,8 +15,6 @@ namespace UnityEngine.Events
     {
         internal List<Delegate> Listeners = new List<Delegate>();
 
-        public void RemoveAllListeners() { Listeners.Clear(); }
-
         /// <summary>A copy whose listeners on objects of a copied tree call the copies.</summary>
         internal UnityEventBase CloneWith(Func<object, object> Remap)
         {
@@ -68,7 +66,7 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData EventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData EventData); }
 
-    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, EndDrag }
+    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, EndDrag }
 
     public class EventTrigger : MonoBehaviour
     {
