@@ -97,7 +97,7 @@ public class SimplestPlot : MonoBehaviour
     }
 
     /// <summary>How many values fall in each of NumberOfBins equal bins between their min and max.</summary>
-    public static int[] Histogram(DistributionClass D)
+    static int[] Histogram(DistributionClass D)
     {
         var Counts = new int[Math.Max(D.NumberOfBins, 1)];
         var Values = Finite(D.Values);

@@ -18,7 +18,7 @@ namespace UnityEngine
             var Copy = Original.CopyTree(Map);
             foreach (var Pair in Map)
                 if (Pair.Value is Component Cloned)
-                    Cloned.AfterClone(Pair.Key as Component, Source => Source is Object O && Map.TryGetValue(O, out var Mapped) ? Mapped : Source);
+                    Cloned.AfterClone(Source => Source is Object O && Map.TryGetValue(O, out var Mapped) ? Mapped : Source);
             Copy.transform.SetParent(Parent);
             PlayerLoop.Awaken(Copy);
             return Copy;
@@ -130,7 +130,7 @@ namespace UnityEngine
         /// Points the copy's references to objects of the copied tree at their copies, as the engine
         /// does for serialized references; stand-in components also copy their own state.
         /// </summary>
-        internal virtual void AfterClone(Component Original, Func<object, object> Remap)
+        internal virtual void AfterClone(Func<object, object> Remap)
         {
             if (!(this is MonoBehaviour)) return;
             for (var Type = GetType(); Type != typeof(MonoBehaviour); Type = Type.BaseType)

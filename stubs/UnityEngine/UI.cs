@@ -80,7 +80,7 @@ namespace UnityEngine.EventSystems
 
         public List<Entry> triggers = new List<Entry>();
 
-        internal override void AfterClone(Component Original, Func<object, object> Remap)
+        internal override void AfterClone(Func<object, object> Remap)
         {
             triggers = triggers.Select(E => new Entry { eventID = E.eventID, callback = (TriggerEvent)E.callback.CloneWith(Remap) }).ToList();
         }
@@ -122,7 +122,7 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
-        internal override void AfterClone(Component Original, Func<object, object> Remap)
+        internal override void AfterClone(Func<object, object> Remap)
         {
             onClick = (ButtonClickedEvent)onClick.CloneWith(Remap);
         }
