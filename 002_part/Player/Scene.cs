@@ -183,6 +183,15 @@ public class Scene
         return Go;
     }
 
+    /// <summary>A timeline: a label at 0, the slider at 1 (its changes go to Changed), the step label at 2.</summary>
+    void Timeline(string Name, GameObject Parent, Action Changed)
+    {
+        var Go = Make(Name, Parent);
+        Label(Go);
+        Slider(Go, 0, 1, V => Changed());
+        Label(Go, "Value");
+    }
+
     /// <summary>A list: a label at 0, then viewport 1 holding the content 0.</summary>
     GameObject List(GameObject Parent, string Name)
     {
@@ -339,10 +348,7 @@ public class Scene
     {
         var Panel = Make("PreviewPanel", Canvas);
         var Controller = Panel.AddComponent<PreviewController>();
-        var Timeline = Make("Preview_Timeline", Panel);
-        Label(Timeline);
-        Slider(Timeline, 0, 1, V => Controller.SliderUpdated(false));
-        Label(Timeline, "Value");
+        Timeline("Preview_Timeline", Panel, () => Controller.SliderUpdated(false));
         var Vectors = Make("Preview_Vectors", Panel);
         Label(Vectors);
         Button("Preview_VectorTypeButton", Vectors, false, 3);
@@ -374,10 +380,7 @@ public class Scene
         var Panel = Make("ComparePanel", Canvas);
         var Controls = Make("CompareControls", Panel);
         var Controller = Controls.AddComponent<CompareController>();
-        var Timeline = Make("Compare_Timeline", Controls);
-        Label(Timeline);
-        Slider(Timeline, 0, 1, V => Controller.SliderUpdated(false));
-        Label(Timeline, "Value");
+        Timeline("Compare_Timeline", Controls, () => Controller.SliderUpdated(false));
         Button("Compare_LoopButton", Controls, true);
         Button("Compare_StepBackwardButton", Controls);
         Button("Compare_StepForwardButton", Controls);
