@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class A_PreviewCompareMouseTests
@@ -25,18 +26,20 @@ public class A_PreviewCompareMouseTests
     {
         using (var Player = new PlayerSession(A_InputSurfaceGeneticsTests.DataWithImages()))
         {
-            Player.Do("click ButtonPreview\nclick Preview_PlotNeuronCountButton");
-            Player.Has("Preview_Plot_NeuronCount", "max=0 ");
             TickedSurfaces(Player, 1);
             Player.Do("click ButtonPreview\nwait 0.3");
             Player.Has("Preview_Timeline/Value", "text=\"1/12\"");
             Player.Do("click Preview_ToggleNeurons\nclick Preview_ToggleVectors\nclick Preview_StepForwardButton\nclick Preview_StepForwardButton");
             Player.Has("Preview_Timeline/Value", "text=\"3/12\"");
             Player.Has("3DObjectMain/Image", "texture=12x12");
-            var Plot = Player.Line("Preview_Plot_NeuronCount");
-            Assert.Contains("series=12 ", Plot);
-            Assert.DoesNotContain("max=0 ", Plot);
-            Assert.Contains("cursor=36", Plot);
+            // The plot switches start lit, so every plot is drawn with its cursor at the step.
+            foreach (var Name in new[] { "NeuronCount", "Consumption", "EEnergy", "MEnergy" })
+            {
+                var Plot = Player.Line("Preview_" + Name + "Plot");
+                Assert.Contains("series=12 ", Plot);
+                Assert.DoesNotContain("max=0 ", Plot);
+                Assert.Contains("cursor=36", Plot);
+            }
             var Neurons = Player.Print("3DObjectMain/Surface").Where(L => L.Contains("/Neuron: ")).ToArray();
             Assert.Equal(27, Neurons.Length);
             Assert.All(Neurons, L => Assert.Contains("shown=True color=", L));
@@ -75,11 +78,15 @@ public class A_PreviewCompareMouseTests
     {
         using (var Player = new PlayerSession(A_InputSurfaceGeneticsTests.DataWithImages()))
         {
+            // On one thread every member is evaluated by the same worker.
+            Player.Do("click ButtonGeneticParams\ntype Genetics_Threads/InputField 1");
             TickedSurfaces(Player, 2);
             Player.Do("click ButtonCompare\nwait 0.3\nclick Preview_ToggleNeurons");
-            foreach (var Plot in new[] { "NeuronCount", "Consumption", "EEnergy", "MEnergy" })
-                Player.Has("Compare_Plot_" + Plot, "series=12,12 ");
-            Player.Do("click Compare_PlotConsumptionButton\nclick Compare_StepForwardButton\nclick Compare_StepForwardButton");
+            // The best and the worst kept surface each show their own series.
+            var Maxima = new[] { "NeuronCount", "Consumption", "EEnergy", "MEnergy" }.Select(Plot => Player.Line("Compare_Plot_" + Plot)).ToArray();
+            Assert.All(Maxima, Plot => Assert.Contains("series=12,12 ", Plot));
+            Assert.Contains(Maxima, Plot => Regex.Match(Plot, "max=([^,]+),([^ ]+) ").Groups[1].Value != Regex.Match(Plot, "max=([^,]+),([^ ]+) ").Groups[2].Value);
+            Player.Do("click Compare_StepForwardButton\nclick Compare_StepForwardButton");
             Player.Has("Compare_Timeline/Value", "text=\"3/12\"");
             Player.Has("Compare_Plot_Consumption", "cursor=36");
             Player.Do("click ButtonPreview");
@@ -138,7 +145,9 @@ public class A_PreviewCompareMouseTests
             Player.Has("3DObjectMain", "position=(1000.00, 0.00, 0.00) rotation=(340.00, 335.00, ");
             Player.Has("CameraMain", "position=(1000.00, 4.00, -500.00)");
 
-            Player.Do("click ButtonCompare\nwait 0.3\nhover Compare_Plot_EEnergy\nmouse down 0\nmouse move 192 108\nmouse move 192 108\nmouse up 0\nunhover");
+            Player.Do("click ButtonPreview\nwait 0.3\nhover Preview_ConsumptionPlot");
+            Player.Has("HoverTextArea", "text=\"The 'Consumption' Plot.\"");
+            Player.Do("unhover\nclick ButtonCompare\nwait 0.3\nhover Compare_Plot_EEnergy\nmouse down 0\nmouse move 192 108\nmouse move 192 108\nmouse up 0\nunhover");
             Player.Has("Compare_Plot_EEnergy", "anchors=(0.20, 0.20)-(1.20, 1.20)");
         }
     }

@@ -38,6 +38,9 @@ public class L3_PopulationTests
         var Scores = MyPopulation.CurrentPopulation.Select(S => S.Score).ToArray();
         Assert.Equal(Scores.OrderByDescending(S => S), Scores);
         Assert.Equal(Scores[0], MyPopulation.GetHighScore());
+        // Every member keeps the results of its own evaluation.
+        Assert.Equal(Scores.Length, MyPopulation.CurrentPopulation.Select(S => S.MyResults).Distinct().Count());
+        Assert.All(MyPopulation.CurrentPopulation, S => Assert.Equal(S.TotalConsumption, S.MyResults.ConsumedEnergy.Sum(), 3));
     }
 
     [Fact]

@@ -371,9 +371,6 @@ namespace MnesicSurfaceContainer
                 // not thread-safe, and instances created close together can share a time-based
                 // seed.
                 randomArray[index] = new Random(random.Next());
-                surfaceResultsArray[index] = new MnesicSurfaceResults();
-                // One results buffer per worker, reused for every surface in that worker's set.
-                surfaceResultsArray[index].ResetDimentions(this.MyGranularity.X, this.MyGranularity.Y, this.MyGranularity.Z, MnesicSurface.MyInput.GetTotalSteps());
             }
             int surfaceIndex = 0;
             // Parent pairs are walked as (0,1), (0,2), ... For example, CrossOverPop = 2 gives
@@ -389,6 +386,9 @@ namespace MnesicSurfaceContainer
                 // 1 to set 1, surface 3 to set 0, and so on.
                 for (int index = 0; index < length; ++index)
                 {
+                    // Every surface gets its own results, which it keeps as MyResults after Execute.
+                    surfaceResultsArray[index] = new MnesicSurfaceResults();
+                    surfaceResultsArray[index].ResetDimentions(this.MyGranularity.X, this.MyGranularity.Y, this.MyGranularity.Z, MnesicSurface.MyInput.GetTotalSteps());
                     Population.ThreadsData threadsData = new Population.ThreadsData();
                     threadsData.SurfaceIndex = surfaceIndex;
                     if (Genesis & ForceCopy)

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Builds in code the objects and components the scripts expect, as the engine would load their
-/// scene (../shared/SCENE.md), and wires the events the inspector wired.
+/// scene, and wires the events the inspector wired.
 /// </summary>
 public class Scene
 {
@@ -115,13 +115,13 @@ public class Scene
     }
 
     /// <summary>A BasicButton with an Image, starting unlit; States gives it InternalButtonStates.</summary>
-    GameObject Button(string Name, GameObject Parent, bool Switch = false, int States = 0, Action OnRelease = null)
+    GameObject Button(string Name, GameObject Parent, bool Switch = false, int States = 0, Action OnRelease = null, bool Lit = false)
     {
         var Go = Make(Name, Parent, typeof(Image));
         if (DownButtons.Contains(Name)) On(Go, EventTriggerType.PointerDown, () => Clicks.ButtonPressed(Go));
         var Basic = Go.AddComponent<BasicButton>();
         Basic.SwitchNButton = Switch;
-        Basic.MyButtonState = Basic.PrevButtonState = BasicButton.ButtonStates.Unlit;
+        Basic.MyButtonState = Basic.PrevButtonState = Lit ? BasicButton.ButtonStates.Lit : BasicButton.ButtonStates.Unlit;
         foreach (var Sprite in new[] { "Lit", "Unlit", "Pressed", "Disabled", "HoveredLit", "HoveredUnlit" })
             typeof(BasicButton).GetField("Sprite" + Sprite).SetValue(Basic, new Sprite { name = Name + Sprite });
         if (States > 0)
@@ -364,14 +364,14 @@ public class Scene
         Button("Preview_ColorButton2", Colors, false, 14);
         Button("Preview_ToggleNeurons", Panel, true);
         foreach (var Name in new[] { "Preview_PlotNeuronCountButton", "Preview_PlotConsumptionButton", "Preview_PlotEEnergyButton", "Preview_ProtMEnergyButton" })
-            Button(Name, Panel, true);
+            Button(Name, Panel, true, Lit: true);
         Button("Preview_StepBackwardButton", Panel);
         Button("Preview_StepForwardButton", Panel);
         Button("Preview_PlayButton", Panel, false, 2);
         Button("Preview_SpeedButton", Panel, false, 4);
         Button("Preview_LoopButton", Panel, true);
         foreach (var Name in new[] { "NeuronCount", "Consumption", "EEnergy", "MEnergy" })
-            Make("Preview_Plot_" + Name, Panel, typeof(SimplestPlot));
+            Make("Preview_" + Name + "Plot", Panel, typeof(SimplestPlot));
         return Panel;
     }
 
@@ -387,7 +387,7 @@ public class Scene
         Button("Compare_PlayButton", Controls, false, 2);
         Button("Compare_SpeedButton", Controls, false, 4);
         foreach (var Name in new[] { "Compare_PlotNeuronCountButton", "Compare_PlotConsumptionButton", "Compare_PlotEEnergyButton", "Compare_ProtMEnergyButton" })
-            Button(Name, Controls, true);
+            Button(Name, Controls, true, Lit: true);
         foreach (var Name in new[] { "NeuronCount", "Consumption", "EEnergy", "MEnergy" })
             Make("Compare_Plot_" + Name, Panel, typeof(SimplestPlot), typeof(On3DObjectTriggerOverrider));
         return Panel;
