@@ -145,7 +145,8 @@ public class A_InputSurfaceGeneticsTests
             Player.Do("click Genetics_PlotButton");
             Player.Has("Genetics_ScoresPlot", "plot=Distribution series=10");
 
-            Rows = Player.Rows("Genetics_SurfacesVolatile");
+            // A copy and an unchanged mutant share a name, so only rows of a unique name are clicked.
+            Rows = Player.Rows("Genetics_SurfacesVolatile").GroupBy(Row => Row).Where(Same => Same.Count() == 1).Select(Same => Same.Key).ToArray();
             Player.Do("click Genetics_SurfacesVolatile/" + Rows[0] + "/Keep");
             Assert.Equal(new[] { Rows[0] }, Player.Rows("Genetics_SurfacesKept"));
             Player.Do("click Genetics_SurfacesKept/" + Rows[0] + "/Name\ntype Genetics_KeptSurfaceMessage/InputField best so far");
