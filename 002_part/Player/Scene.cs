@@ -114,7 +114,7 @@ public class Scene
         return Go;
     }
 
-    /// <summary>A BasicButton with an Image, starting unlit; States gives it InternalButtonStates.</summary>
+    /// <summary>A BasicButton with an Image, starting unlit unless Lit; States gives it InternalButtonStates.</summary>
     GameObject Button(string Name, GameObject Parent, bool Switch = false, int States = 0, Action OnRelease = null, bool Lit = false)
     {
         var Go = Make(Name, Parent, typeof(Image));
