@@ -80,6 +80,10 @@ public class A_InputSurfaceGeneticsTests
             Player.Has("Compare_Timeline/Slider", "range=1..12");
             Player.Do("click ButtonGeneticParams");
             Player.Has("Genetics_ResetPopulation", "button=Unlit");
+            // A frame that can no longer be read is reported.
+            File.Delete(Path.Combine(Player.Data, "imgs", "f3.png"));
+            Player.Do("click ButtonInputDefinition\nclick Input_KeepButton\nwait 0.3\nclick ButtonGeneticParams");
+            Assert.Contains("Input not created", Player.Line("Genetics_Console/Viewport/Content/Text"));
         }
     }
 
@@ -107,6 +111,11 @@ public class A_InputSurfaceGeneticsTests
             Player.Do("click ButtonMnesicSurface");
             Player.Do("type Surface_XSize/InputField 0");
             Player.Has("Surface_XSize/InputField", "text=\"1\"");
+            // No number counts as below the range.
+            Player.Do("type Surface_ZSize/InputField");
+            Player.Has("Surface_ZSize/InputField", "text=\"1\"");
+            Player.Do("type Surface_CurrentDensityMagnitude/InputField x");
+            Player.Has("Surface_CurrentDensityMagnitude/InputField", "text=\"0.1\"");
             Player.Do("type Surface_YSize/InputField 1000");
             Player.Has("Surface_YSize/InputField", "text=\"999\"");
             Player.Do("type Surface_AngleDistributionBins/InputField 40");

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -49,6 +50,24 @@ public class A_PreviewCompareMouseTests
             Assert.All(Player.Print("3DObjectMain/Surface").Where(L => L.Contains("/Neuron: ")), L => Assert.EndsWith("shown=False", L));
             Player.Do("click Preview_PlayButton\nwait 1.5\nclick Preview_PlayButton");
             Assert.InRange(Step(Player, "Preview_Timeline"), 4, 12);
+        }
+    }
+
+    [Fact]
+    public void Vectors_FollowTheStepWithNeuronsHiddenAndHideWhereTheFieldIsZero()
+    {
+        using (var Player = new PlayerSession(A_InputSurfaceGeneticsTests.DataWithImages()))
+        {
+            // A dark first frame fires nothing, so every field is zero at the first step.
+            Images.Draw(Path.Combine(Player.Data, "imgs"), "f0.png", 12, 12, (X, Y) => 0);
+            Player.Do("click ButtonInputDefinition\nclick Input_FolderContents/imgs/Name\nwait 0.1\nclick Input_FolderContents/f0.png/Tick\nclick Input_FolderContents/f2.png/Tick\ntype Input_StepsPerFrame/InputField 4\nwait 0.1\nclick Input_KeepButton\nwait 0.3");
+            A_InputSurfaceGeneticsTests.ResetPopulation(Player);
+            var Row = Player.Rows("Genetics_SurfacesVolatile")[0];
+            Player.Do("click Genetics_SurfacesVolatile/" + Row + "/Keep\nclick Genetics_SurfacesKept/" + Row + "/Tick\nwait 0.5\nclick ButtonPreview\nwait 0.3");
+            Player.Do("click Preview_ToggleVectors\nslide Preview_Timeline/Slider 6");
+            Assert.DoesNotContain(Player.Print("3DObjectMain/Surface"), L => L.Contains("/Neuron: ") && L.Contains("vector=(-0.30, -0.30, -0.30)"));
+            Player.Do("click Preview_VectorTypeButton\nslide Preview_Timeline/Slider 1");
+            Assert.All(Player.Print("3DObjectMain/Surface").Where(L => L.Contains("/Neuron: ")), L => Assert.EndsWith("vector=(0.00, 0.00, 0.00) shown=False", L));
         }
     }
 

@@ -71,6 +71,11 @@ public class A_StartPanelsSaveInfoTests
             Player.Do("click ButtonGeneticParams");
             Player.Has("Genetics_Generations/InputField", "text=\"7\"");
             Assert.Equal(new[] { Kept }, Player.Rows("Genetics_SurfacesKept"));
+            // A save that cannot be written is reported.
+            Directory.Delete(Path.Combine(Data, "Saves"), true);
+            File.WriteAllText(Path.Combine(Data, "Saves"), "");
+            Player.Do("click ButtonSave\nwait 0.2");
+            Assert.Contains("State not saved", Player.Line("Genetics_Console/Viewport/Content/Text"));
         }
     }
 

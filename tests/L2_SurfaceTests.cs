@@ -51,12 +51,42 @@ public class L2_SurfaceTests
         Assert.True(R.TotalElectricEnergy[0] > 0);
         Assert.True(R.TotalMagneticEnergy[0] > 0);
         Assert.True(R.ElectricCampDistribution[0][1, 1, 1].Mag() > 0);
+        // The field at a cell sums the dipole terms (3(p·r̂)r̂ - p)/|r|³ of the step's sources.
+        var Field = new Vector3Float(0, 0, 0);
+        foreach (var Src in R.NeuronsSources[0])
+        {
+            var Neuron = Surface.MyDescription.Neurons[Src[0], Src[1], Src[2]];
+            var P = Neuron.CurrDensityDirection.ToVector3().Mult(Neuron.GetCurrentDensityMagnitude() * R.NeuronActivation[0][Src[0], Src[1], Src[2]]);
+            var Distance = new Vector3Float(2 - Src[0], 2 - Src[1], 1 - Src[2]);
+            var Unit = Distance.Normalized();
+            Field = Field.Add(Unit.Mult(3 * P.Dot(Unit)).Subtract(P).Mult((float)(1 / Math.Pow(Distance.Mag(), 3))));
+        }
+        Assert.Equal(Field.X, R.ElectricCampDistribution[0][2, 2, 1].X, 4);
+        Assert.Equal(Field.Y, R.ElectricCampDistribution[0][2, 2, 1].Y, 4);
+        Assert.Equal(Field.Z, R.ElectricCampDistribution[0][2, 2, 1].Z, 4);
+        // Directions are drawn from every angle bin, in degrees.
+        Assert.Contains(Surface.MyDescription.Neurons.Cast<MnesicSurfaceDescription.NeuronDescription>(), N => N.CurrDensityDirection.Phi >= 90);
         Assert.Equal(R.TotalElectricEnergy.Sum(), Surface.TotalEnergy, 3);
         Assert.Equal(R.ConsumedEnergy.Sum(), Surface.TotalConsumption, 3);
         Assert.Equal(R.NeuronsSources.Sum(S => S.Count), Surface.TotalSourceCount);
         Assert.True(Surface.AverageDistance > 0);
         Assert.Equal(Surface.TotalEnergy / 6 / (Surface.TotalConsumption / 6), Surface.Score, 4);
         Assert.Equal(Surface.MyDescription.GetLongHashCode().ToString(), Surface.HashName);
+    }
+
+    [Fact]
+    public void Activation_LinearAndQuadraticOfEnduranceOneFireAtFullStrength()
+    {
+        Images.UseInput(Size, 3, 255, 255);
+        foreach (var Function in new[] { ActivationFunctions.Linear, ActivationFunctions.Quadratic })
+        {
+            var S = Genesis(7);
+            S.SetNeuronDefaults(36, Function, 1, 3, 10, 0.5f, 1);
+            Evaluate(S, Energy | Consumption, 0, 0, 0, 0);
+            Assert.NotEmpty(S.MyResults.NeuronsSources[0]);
+            Assert.All(S.MyResults.NeuronsSources[0], Src => Assert.Equal(1f, S.MyResults.NeuronActivation[0][Src[0], Src[1], Src[2]]));
+            Assert.False(float.IsNaN(S.Score));
+        }
     }
 
     [Fact]
@@ -123,6 +153,7 @@ public class L2_SurfaceTests
         Assert.All(S.MyResults.NeuronsSources, Step => Assert.Empty(Step));
         Assert.True(double.IsNaN(S.AverageDistance));
         Assert.Equal(0, S.Score);
+        Assert.Equal(0, Evaluate(S, Sources, 0, 0, 0, 0));
         Assert.Equal(1, S.TotalConsumption);
         Assert.Equal(6, Evaluate(S, Consumption, 0, 0, 0, 0), 4);
     }

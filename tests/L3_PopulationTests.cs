@@ -30,7 +30,8 @@ public class L3_PopulationTests
             Start();
             Assert.True(Monitor.Wait(Population.Flags.WholeProcessLocker, 60000));
         }
-        SpinWait.SpinUntil(() => !Population.Flags.Running, 5000);
+        // Running is already cleared when the pulse arrives.
+        Assert.False(Population.Flags.Running);
     }
 
     static void AssertSortedBestFirst(Population MyPopulation)

@@ -56,9 +56,12 @@ namespace MnesicSurfaceContainer
             return false;
         }
 
+        /// <summary>
+        /// Built from Card and Ord alone, as Equals is.
+        /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Card ^ (Ord << 16);
         }
 
         public static bool operator ==(Vector2D Left, Vector2D Right)

@@ -104,7 +104,7 @@ __device__ void FirstHalf(const int* Globals, int Step, int z, const unsigned ch
         if (Iterations < Endurance)
         {
             float Selector = Endurance % 2 == 0 ? (Endurance + 1.0f) / 2 : ceilf(Endurance / 2.0f);
-            float Offset = (Iterations + 1 - Selector) * 2 / (Endurance - 1);
+            float Offset = (Iterations + 1 - Selector) * 2 / max(Endurance - 1, 1);
             switch (Cell[0])
             {
                 case IMPULSE: ActivationOnStep = 1; break;
@@ -158,7 +158,7 @@ __device__ void SecondHalf(const int* Globals, int Step, int z, const unsigned c
         float MScale = -(Mag / (RMag * RMag));
         for (int K = 0; K < 3; K++)
         {
-            E[K] += (R[K] * (3 * Dot) - P[K]) * Scale;
+            E[K] += (N[K] * (3 * Dot) - P[K]) * Scale;
             M[K] += C[K] * MScale;
         }
     }
@@ -270,7 +270,7 @@ extern "C" __global__ void CalcScore(const int* Globals, const float* Result, co
         if (TermSources < 3) TermSources = 3;
     }
 
-    if (ManageDistance && isnan(AverageDistance))
+    if ((ManageDistance && isnan(AverageDistance)) || (ManageSources && ScoreParams[3] == 0 && TotalSourceCount == 0))
     {
         Score = 0;
     }

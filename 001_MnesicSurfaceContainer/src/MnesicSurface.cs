@@ -189,6 +189,7 @@ namespace MnesicSurfaceContainer
 			{
 				// Error details are kept on the surface before rethrowing, so the caller sees both
 				// the exception and ErrorMessage.
+				Running = false ;
 				ErrorMessage = ErrorMessage + "\n\nMessage: " + E.Message + "\n Trace: " + GetTrace ( E ) + "\nLine : " + GetLine ( E ) ;
 				throw ;
 			}
@@ -490,6 +491,14 @@ namespace MnesicSurfaceContainer
 
 			if ( ManageDifferentSources )
 			{
+				// A surface with no sources scores 0, as with an undefined distance, rather than
+				// dividing by a zero source count.
+				if ( MyOpData.ScoreParams[3] == 0 && TotalSourceCount == 0 )
+				{
+					Score = 0 ;
+					return ;
+				}
+
 				if ( MyOpData.ScoreParams[3] != 0 )
 				{
 					TermDifferentSources = Math.Abs ( TotalSourceCount/MyInput.GetTotalSteps ( ) - MyOpData.ScoreParams[3] ) ;
@@ -681,10 +690,10 @@ namespace MnesicSurfaceContainer
 							{
 								// For odd endurance the peak falls on a single step. For endurance
 								// 5, the selector is 3 and the steps give 0.001, 0.5005, 1,
-								// 0.5005, 0.001. With endurance 1 the divisor
-								// MaxActivationEndurance - 1 is zero.
+								// 0.5005, 0.001. With endurance 1 the divisor is kept at 1, so
+								// the single step gives 1.
 								float LinSelector2 = ( float ) Math.Ceiling ( MaxActivationEndurance/2f ) ;
-								ActivationOnStep = - Math.Abs ( ( IterationsOfActivation + 1 - LinSelector2 )*2/( MaxActivationEndurance - 1 )*0.999f ) + 1 ;
+								ActivationOnStep = - Math.Abs ( ( IterationsOfActivation + 1 - LinSelector2 )*2/Math.Max ( MaxActivationEndurance - 1 , 1 )*0.999f ) + 1 ;
 							}
 							break ;
 						case ActivationFunctions.Quadratic :
@@ -699,7 +708,7 @@ namespace MnesicSurfaceContainer
 							else
 							{
 								float LinSelector4 = ( float ) Math.Ceiling ( MaxActivationEndurance/2f ) ;
-								ActivationOnStep = ( float ) - Math.Pow ( ( IterationsOfActivation + 1 - LinSelector4 )*2/( MaxActivationEndurance - 1 ) , 2 )*0.999f + 1 ;
+								ActivationOnStep = ( float ) - Math.Pow ( ( IterationsOfActivation + 1 - LinSelector4 )*2/Math.Max ( MaxActivationEndurance - 1 , 1 ) , 2 )*0.999f + 1 ;
 							}
 							break ;
 						default :
@@ -743,10 +752,9 @@ namespace MnesicSurfaceContainer
 				{
 					var r3 = 3 ;
 					var ElectricCampCalc = CurrDensityVector.Mult ( CurrDensityMag ) ;
-					// The electric term is (3(p·r̂)r - p)/|r|³, with p the scaled current
-					// direction. Note that r here is not normalized, unlike in the usual dipole
-					// form.
-					ElectricCampCalc = RVector.Mult ( r3*ElectricCampCalc.Dot ( RVectorNorm ) ) ;
+					// The electric term is (3(p·r̂)r̂ - p)/|r|³, with p the scaled current
+					// direction.
+					ElectricCampCalc = RVectorNorm.Mult ( r3*ElectricCampCalc.Dot ( RVectorNorm ) ) ;
 					ElectricCampCalc = ElectricCampCalc.Subtract ( CurrDensityVector.Mult ( CurrDensityMag ) ) ;
 					ElectricCamp = ElectricCampCalc.Mult ( ( float ) ( 1 / Math.Pow ( RVectorMag , 3 ) ) ) ;
 					var MagneticCampCalc = CurrDensityVector.Cross ( RVectorNorm ) ;

@@ -359,9 +359,12 @@ public class CudaUtilities
         GlobalParamsArgs[7] = GlobalParamsArgs[6] + GlobalParamsArgs[0];
         GlobalParamsArgs[8] = GlobalParamsArgs[7] + GlobalParamsArgs[0];
         this.D_Globals.CopyToDevice(GlobalParamsArgs);
-        // The input frames go into the module's constant memory named "MyInput". Since all kernels
-        // come from the same PTX stream, they are expected to see the same constant.
+        // The input frames go into the constant memory named "MyInput". Each kernel was loaded as
+        // its own module with its own copy of the constant, so every one of them gets the frames.
+        this.DoOneStepKernel.SetConstantVariable<byte>("MyInput", Cudableinputs);
         this.DoOneHalfStepKernel.SetConstantVariable<byte>("MyInput", Cudableinputs);
+        this.DoSecondHalfStepKernel.SetConstantVariable<byte>("MyInput", Cudableinputs);
+        this.CalcScoreKernel.SetConstantVariable<byte>("MyInput", Cudableinputs);
         this.MyCudaContext.Synchronize();
     }
     /// <summary>
@@ -422,7 +425,9 @@ public class CudaUtilities
             this.D_ListOfSourcesSize[i].Dispose();
             this.D_Scores[i].Dispose();
         }
-        // The context is disposed last, after every buffer that belongs to it.
+        foreach (CudaStream Stream in this.CudaStreams)
+            Stream.Dispose();
+        // The context is disposed last, after every buffer and stream that belongs to it.
         this.MyCudaContext.Dispose();
     }
     /// <summary>

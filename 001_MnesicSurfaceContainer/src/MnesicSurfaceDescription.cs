@@ -111,8 +111,7 @@ namespace MnesicSurfaceContainer
 		public float GetYConnectivityMatrix(int X, int Y, int Z) { return YConnectivityMatrix[X, Y, Z] / 255F; }
 		public float GetZConnectivityMatrix(int X, int Y, int Z) { return ZConnectivityMatrix[X, Y, Z] / 255F; }	
 	  	/// <summary>
-	  	/// Folds every cell's connectivity bytes and neuron hash into one 64-bit value; the
-	  	/// multiply by the X byte means a zero X entry discards everything accumulated so far.
+	  	/// Folds every cell's connectivity bytes and neuron hash into one 64-bit value.
 	  	/// </summary>
 	  	public long GetLongHashCode()
 	  	{
@@ -120,7 +119,7 @@ namespace MnesicSurfaceContainer
 			for (int CntI = 0; CntI < Granularity.X; CntI++) {
 				for (int CntJ = 0; CntJ < Granularity.Y; CntJ++) {
 					for (int CntK = 0; CntK < Granularity.Z; CntK++) {
-						ReturnValue = ReturnValue*33*XConnectivityMatrix[CntI, CntJ, CntK] ^
+						ReturnValue = ReturnValue*33 + XConnectivityMatrix[CntI, CntJ, CntK] ^
 												YConnectivityMatrix[CntI, CntJ, CntK]*11  ^
 												ZConnectivityMatrix[CntI, CntJ, CntK] ^
 													
@@ -235,9 +234,9 @@ namespace MnesicSurfaceContainer
 			public void RandomizeCurrent(float Strength, Random MyRandom, int AllSteps)
 			{
 				// Random.Next(n) returns 0..n-1, so with 4 bins the angle index is drawn from
-				// 0..2.
-				if (Strength > MyRandom.NextDouble()) { CurrDensityDirection.Phi	= (short)MyRandom.Next(AngleDistributionBins-1);		}
-				if (Strength > MyRandom.NextDouble()) { CurrDensityDirection.Theta	= (short)MyRandom.Next(AngleDistributionBins-1);	}
+				// 0..3, and the direction is set from that bin in degrees.
+				if (Strength > MyRandom.NextDouble()) { CurrDensityDirection	= new Vector2D((short)MyRandom.Next(AngleDistributionBins), CurrDensityDirection.Ord, AngleDistributionBins);		}
+				if (Strength > MyRandom.NextDouble()) { CurrDensityDirection	= new Vector2D(CurrDensityDirection.Card, (short)MyRandom.Next(AngleDistributionBins), AngleDistributionBins);	}
 				if (Strength > MyRandom.NextDouble()) { CurrentDensityMagnitude			= (byte)MyRandom.Next(256);	}
 				if (Strength > MyRandom.NextDouble()) { ActivationThreshold					= (byte)MyRandom.Next(256);	}
 				// With three or fewer steps, endurance is pinned to 3; otherwise it is drawn from

@@ -155,6 +155,7 @@ namespace MnesicSurfaceContainer
 				case PixelFormat.Format32bppArgb : ReturnValue.Message = "OK, Pixel Format Supported : "+MyBitmap.PixelFormat.ToString(); break;
 				default: ReturnValue.Message = "Pixel Format NOT Supported : "+MyBitmap.PixelFormat.ToString(); break;
 			}
+			MyBitmap.Dispose();
 			
 			if (ReturnValue.Message.Contains("OK")) {
 				// Keeps only Width*Height bytes of the grayscale array, one byte per pixel.
@@ -225,6 +226,7 @@ namespace MnesicSurfaceContainer
 				default :
 					throw new Exception("Pixel Format Not Supported.");
 			}
+			MyBitmap.Dispose();
 			return ReturnArray;
 		}
 	

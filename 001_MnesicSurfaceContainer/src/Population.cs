@@ -103,7 +103,9 @@ namespace MnesicSurfaceContainer
 
         /// <summary>
         /// Returns straight after queuing the work. Callers wait on WholeProcessLocker or
-        /// OneGenLocker, or poll Flags.Running, to learn when the work is done.
+        /// OneGenLocker, or poll Flags.Running, to learn when the work is done. Running is cleared
+        /// before the pulses, so a caller that waits on the locker only while Running is true
+        /// misses no pulse.
         /// </summary>
         public void ResetPopulations(int iTotPopulation, int iCrossOverPop, int iMutatePop, int iCopyPop, int iNewPop, float iMutateStrength, int iThreads, int iStreams, int iScoreFunction, float[] iScoreParams, bool iCPU_N_GPU, int iDebugLogVerbosity = 0)
         {
@@ -225,11 +227,11 @@ namespace MnesicSurfaceContainer
                 this.MyFlags.LastProcessTook = this.MyStopwatch.Elapsed;
                 // Both lockers are pulsed here, because a single pass is both one generation and
                 // the whole run.
+                Population.Flags.Running = false;
                 lock (Population.Flags.WholeProcessLocker)
                     Monitor.Pulse(Population.Flags.WholeProcessLocker);
                 lock (Population.Flags.OneGenLocker)
                     Monitor.Pulse(Population.Flags.OneGenLocker);
-                Population.Flags.Running = false;
             }
             catch (Exception ex)
             {
@@ -262,11 +264,11 @@ namespace MnesicSurfaceContainer
                 this.ShiftBuffers();
                 this.MyStopwatch.Stop();
                 this.MyFlags.LastProcessTook = this.MyStopwatch.Elapsed;
+                Population.Flags.Running = false;
                 lock (Population.Flags.WholeProcessLocker)
                     Monitor.Pulse(Population.Flags.WholeProcessLocker);
                 lock (Population.Flags.OneGenLocker)
                     Monitor.Pulse(Population.Flags.OneGenLocker);
-                Population.Flags.Running = false;
             }
             catch (Exception ex)
             {
@@ -293,11 +295,11 @@ namespace MnesicSurfaceContainer
                 ++this.MyFlags.GenerationCount;
                 this.MyStopwatch.Stop();
                 this.MyFlags.LastProcessTook = this.MyStopwatch.Elapsed;
+                Population.Flags.Running = false;
                 lock (Population.Flags.WholeProcessLocker)
                     Monitor.Pulse(Population.Flags.WholeProcessLocker);
                 lock (Population.Flags.OneGenLocker)
                     Monitor.Pulse(Population.Flags.OneGenLocker);
-                Population.Flags.Running = false;
             }
             catch (Exception ex)
             {
@@ -340,9 +342,9 @@ namespace MnesicSurfaceContainer
                 }
                 this.MyStopwatch.Stop();
                 this.MyFlags.LastProcessTook = this.MyStopwatch.Elapsed;
+                Population.Flags.Running = false;
                 lock (Population.Flags.WholeProcessLocker)
                     Monitor.Pulse(Population.Flags.WholeProcessLocker);
-                Population.Flags.Running = false;
             }
             catch (Exception ex)
             {

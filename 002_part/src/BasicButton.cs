@@ -169,8 +169,8 @@ public class BasicButton : MonoBehaviour
         PointerIn = false;
 
         // If the button state is lit, let the sprite be the lit one
-        // and let the unlit one otherwise
-        if (AllowHovering)
+        // and let the unlit one otherwise; a disabled button keeps its sprite
+        if (AllowHovering && MyButtonState != ButtonStates.Disabled)
         {
             if (MyButtonState == ButtonStates.Lit)
             {

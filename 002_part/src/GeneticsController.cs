@@ -503,9 +503,8 @@ public class GeneticsController : MonoBehaviour
         ResetTimeSeries = true;
         ResetTimeSeriesAtNextAction = false;
 
-        Population.Flags.Running = true;
-        // Int32.Parse throws on empty or non-numeric text. In that case Running has already been
-        // set to true.
+        // Int32.Parse throws on empty or non-numeric text, so Running is set only after the fields
+        // are read.
         GlobalControllerScript.MyPopulation.TotThreads = Int32.Parse(ThreadsInput.text);
         int Pop = Int32.Parse(PopulationInput.text);
 
@@ -523,6 +522,7 @@ public class GeneticsController : MonoBehaviour
         bool AmICPU = RadioCPU.MyButtonState != BasicButton.ButtonStates.Unlit;
         int Streams = Int32.Parse(SurfaceDefinitionControllerScript.StreamsInput.text);
 
+        Population.Flags.Running = true;
         GlobalControllerScript.MyPopulation.ResetPopulations(Pop, Crossover, Mutation, Copy, New, MutationStr, Threads, Streams, GetMyScoreFunction(), GetMyScoreParams(), AmICPU);
         DeActivateAll();
         RunStatesButton.SetState(-1);
@@ -541,7 +541,6 @@ public class GeneticsController : MonoBehaviour
         ResetTimeSeries = true;
         ResetTimeSeriesAtNextAction = false;
 
-        Population.Flags.Running = true;
         GlobalControllerScript.MyPopulation.TotThreads = Int32.Parse(ThreadsInput.text);
         int Pop = Int32.Parse(PopulationInput.text);
 
@@ -551,6 +550,7 @@ public class GeneticsController : MonoBehaviour
         bool AmICPU = RadioCPU.MyButtonState != BasicButton.ButtonStates.Unlit;
         int Streams = Int32.Parse(SurfaceDefinitionControllerScript.StreamsInput.text);
 
+        Population.Flags.Running = true;
         AcDeActivateWithExample(true);
         GlobalControllerScript.MyPopulation.ResetPopulationsFromExample(SelectedSurfaces[0], Pop, Threads, Streams, ScoreFunction, ScoreParams, AmICPU);
 
@@ -568,7 +568,6 @@ public class GeneticsController : MonoBehaviour
         ResetTimeSeries = ResetTimeSeriesAtNextAction;
         ResetTimeSeriesAtNextAction = false;
 
-        Population.Flags.Running = true;
         int Pop = Int32.Parse(PopulationInput.text);
 
         int Crossover = (int)Mathf.Floor(Pop * (CrossoverSlider.value / 100));
@@ -582,6 +581,7 @@ public class GeneticsController : MonoBehaviour
         bool AmICPU = RadioCPU.MyButtonState != BasicButton.ButtonStates.Unlit;
         int Streams = Int32.Parse(SurfaceDefinitionControllerScript.StreamsInput.text);
 
+        Population.Flags.Running = true;
         GlobalControllerScript.MyPopulation.StepOnce(Pop, Crossover, Mutation, Copy, New, MutationStr, Threads, Streams, ScoreFunction, ScoreParams, AmICPU);
         DeActivateAll();
         RunStatesButton.SetState(-1);
@@ -602,7 +602,6 @@ public class GeneticsController : MonoBehaviour
             ResetTimeSeries = ResetTimeSeriesAtNextAction;
             ResetTimeSeriesAtNextAction = false;
 
-            Population.Flags.Running = true;
             int Pop = Int32.Parse(PopulationInput.text);
 
             int Crossover = (int)Mathf.Floor(Pop * (CrossoverSlider.value / 100));
@@ -617,6 +616,7 @@ public class GeneticsController : MonoBehaviour
             int Streams = Int32.Parse(SurfaceDefinitionControllerScript.StreamsInput.text);
             int GensMax = Int32.Parse(GenerationsInput.text);
 
+            Population.Flags.Running = true;
             GlobalControllerScript.MyPopulation.StepMany(Pop, Crossover, Mutation, Copy, New, MutationStr, GensMax, Threads, Streams, ScoreFunction, ScoreParams, AmICPU);
             // Leaves the Run button enabled so it can cancel a pending stop during the run.
             DeactivateSteps();
@@ -1081,6 +1081,7 @@ public class GeneticsController : MonoBehaviour
     /// </summary>
     public void DoPlotsStuff()
     {
+        lock (Population.Flags.OneGenLocker)
         if(ResetTimeSeries)
         {
             SetupPlot();
@@ -1114,13 +1115,13 @@ public class GeneticsController : MonoBehaviour
     {
         while (true)
         {
-            // Monitor.Wait must be called while holding the lock. A pulse sent while this thread
-            // is not waiting is lost, so that generation adds no point to the plot.
+            // Monitor.Wait must be called while holding the lock. The data is updated under the
+            // same lock, which DoPlotsStuff holds while it resets the plot.
             lock (Population.Flags.OneGenLocker)
             {
                 Monitor.Wait(Population.Flags.OneGenLocker);
+                UpdatePlotData();
             }
-            UpdatePlotData();
         }
         
     }

@@ -255,7 +255,8 @@ public class GeneticsSlidersLink : MonoBehaviour
     public void DrawEm()
     {
 
-        TotalPopulation = int.Parse (this.transform.GetChild (6).GetChild (1).GetComponent<InputField> ().text);
+        // A field being edited may hold no number yet; the counts are then drawn for 0.
+        int.TryParse (this.transform.GetChild (6).GetChild (1).GetComponent<InputField> ().text, out TotalPopulation);
 
         this.CrossoverSlider.value = this.PopCrossoverValue * 100.0f;
         this.MutationSlider.value = this.PopMutationValue * 100.0f;

@@ -241,13 +241,15 @@ public class GlobalUtilities : MonoBehaviour
             
 
             BinaryFormatter Bf = new BinaryFormatter ();
-            Bf.Serialize (MyStream, this.MyGameData);
+            using (MyStream)
+                Bf.Serialize (MyStream, this.MyGameData);
             MyStream.Close ();
             this.GeneticsControllerScript.AppendToConsole ("State saved successfully.", Severities.Info,0);
 
         }
-        catch (Exception) 
+        catch (Exception E) 
         {
+            this.GeneticsControllerScript.AppendToConsole ("State not saved: " + E.Message, Severities.Error);
         }
     }
 

@@ -509,9 +509,10 @@ public class GuiButtonClickController : MonoBehaviour
                     break;
             }
         }
-        // Just in case.
+        // A failed action is reported instead of doing nothing silently.
         catch (System.Exception exc)
         {
+            GeneticsControllerScript.AppendToConsole(exc.Message, GlobalUtilities.Severities.Error);
             return;
         }
     }

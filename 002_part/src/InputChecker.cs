@@ -31,9 +31,12 @@ public class InputChecker : MonoBehaviour
 
         if (IntegerNFloating)
         {
-            // Parse throws on an empty or non-numeric value. In that case the triggers below are
-            // not fired.
-            int MyInt = int.Parse(MyField.text);
+            // An empty or non-numeric value is taken as below the range, so it is set to Min.
+            int MyInt;
+            if (!int.TryParse(MyField.text, out MyInt))
+            {
+                MyInt = int.MinValue;
+            }
             if (MinEquals && MyInt < this.Min)
             {
                 MyField.text = Min.ToString();
@@ -62,7 +65,11 @@ public class InputChecker : MonoBehaviour
         }
         else
         {
-            float MyFloat = float.Parse(MyField.text);
+            float MyFloat;
+            if (!float.TryParse(MyField.text, out MyFloat))
+            {
+                MyFloat = float.MinValue;
+            }
             if (MinEquals && MyFloat < Min)
             {
                 MyField.text = Min.ToString();

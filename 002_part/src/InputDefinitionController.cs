@@ -450,8 +450,8 @@ public class InputDefinitionController : MonoBehaviour
                 // The order of sibling rows decides the frame order.
                 MnesicSurface.MyInput.AddFrameToPosition(CurrentInputPath + "/" + CurrTrans.name);
             }
-            // int.Parse throws on an empty or non-numeric steps field; the catch below then ends
-            // the build silently, leaving the frames cleared or only partly added.
+            // int.Parse throws on an empty or non-numeric steps field; the catch below then reports
+            // it, leaving the frames cleared or only partly added.
             MnesicSurface.MyInput.UpdateStepsPerFrame(int.Parse(StepsPerFrameInput.text));
             MnesicSurface.MyInput.UpdateGranularity(SurfaceDefinitionControllerScript.GetGranularity());
             GlobalControllerScript.UpdateSurfaceSelections(true);
@@ -467,6 +467,7 @@ public class InputDefinitionController : MonoBehaviour
         }
         catch (System.Exception e)
         {
+            GeneticsControllerScript.AppendToConsole("Input not created: " + e.Message, GlobalUtilities.Severities.Error);
             return;
         }
     }
@@ -610,9 +611,8 @@ public class InputDefinitionController : MonoBehaviour
         {
             EnabledCreate = true;
 
-            // Keep is re-enabled only if the folder list has any rows, which always includes the
-            // ".." entry once a folder has been set.
-            if(FolderContents.transform.childCount != 0)
+            // Keep is re-enabled only if some images are selected.
+            if(SelectedImagesContents.transform.childCount != 0)
                 KeepButton.SetState(BasicButton.ButtonStates.Unlit);
         }
         else
@@ -628,8 +628,8 @@ public class InputDefinitionController : MonoBehaviour
 
         for (int i = 0; i < Inputs.Length; i++)
         {
-            // Dividing by 256 maps 0..255 to 0 up to 255/256, just below 1.
-            float CurrValue = Inputs[i] / (float)256;
+            // Dividing by 255 maps 0..255 to 0..1, so full white stays white.
+            float CurrValue = Inputs[i] / (float)255;
             ReturnValue[i] = new Color(CurrValue, CurrValue, CurrValue);
         }
 

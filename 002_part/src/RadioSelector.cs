@@ -7,10 +7,12 @@ public class RadioSelector : MonoBehaviour
 
     /// <summary>
     /// Radios are matched by name, so buttons with the same name count as the clicked one. Every
-    /// other radio has its lit and unlit state swapped, not simply turned off.
+    /// other lit radio is turned off; the unlit ones are lit only when the clicked one goes off.
     /// </summary>
     public void SomeoneGotClicked(GameObject MeGotClicked)
     {
+        // Read before the loop, because setting the clicked radio's state overwrites it.
+        bool ClickedWasLit = MeGotClicked.GetComponent<BasicButton>().PrevButtonState == BasicButton.ButtonStates.Lit;
         for (int i = 0; i < this.AllRadios.Length; i++)
         {
             if (this.AllRadios[i].name != MeGotClicked.name)
@@ -22,7 +24,8 @@ public class RadioSelector : MonoBehaviour
 
                 }
 
-                else
+                // An unlit radio is lit only when the clicked one is being turned off.
+                else if (ClickedWasLit)
                 {
                     this.AllRadios[i].SetState(BasicButton.ButtonStates.Lit);
                 }

@@ -298,7 +298,7 @@ public class SurfaceDefinitionController : MonoBehaviour
 
     /// <summary>
     /// This runs on a thread-pool thread. It only fills fields and must not touch Unity objects.
-    /// GraphicsReady is set only when the whole check completes without an exception.
+    /// GraphicsReady is set when the check ends, also when it fails; GPUMessage then says why.
     /// </summary>
     void DoNvidiaStuff(object Data)
     {
@@ -335,6 +335,7 @@ public class SurfaceDefinitionController : MonoBehaviour
                     extern1.StartInfo.Arguments = ResourcesPath;
                     extern1.Start();
                     extern1.WaitForExit();
+                    extern1.Close();
                     // This file is produced by the helper process above. The read happens only
                     // after WaitForExit, so the file is complete.
                     string[] GPUInfo = System.IO.File.ReadAllLines(CurrPath + "/Resources/GraphicCards.txt");
@@ -369,7 +370,7 @@ public class SurfaceDefinitionController : MonoBehaviour
                         // This rebuilds the familiar form. Build 3 plus 7651/100 = 76 gives "376",
                         // then "." and 7651%100 = 51, so the result is "376.51".
                         DriverString = DriverVersion.Build + "" +
-                                  DriverVersion.Revision / 100 + "." + DriverVersion.Revision % 100;
+                                  (DriverVersion.Revision / 100).ToString("00") + "." + (DriverVersion.Revision % 100).ToString("00");
                         GPUMessage = "All is good. Compatible GPU found and driver is up to date.";
                         GPUAvailable = true;
                         // Only this branch enables the GPU and selects the chosen device on the
@@ -380,7 +381,7 @@ public class SurfaceDefinitionController : MonoBehaviour
                     {
                         DeviceText = MyCudaUtilities.GPUDevicesProperties[MaxDevice].DeviceName + " (CC=" + MyCudaUtilities.GPUDevicesProperties[MaxDevice].ComputeCapability + ")";
                         DriverString = "<color=red>" + DriverVersion.Build + "" +
-                                  DriverVersion.Revision / 100 + "." + DriverVersion.Revision % 100 + ".</color>";
+                                  (DriverVersion.Revision / 100).ToString("00") + "." + (DriverVersion.Revision % 100).ToString("00") + ".</color>";
                         GPUMessage = "<b><color=red> Please update your driver. Need at least 376.51.</color></b>";
                     }
                 } //DriverRecognizedCloser
@@ -399,8 +400,14 @@ public class SurfaceDefinitionController : MonoBehaviour
             }
             GraphicsReady = true;
         }
-        catch (Exception)
+        catch (Exception E)
         {
+            // A failed check leaves the GPU off, and the population is still set up on the CPU.
+            GPUAvailable = false;
+            DeviceText = "-";
+            DriverString = "-";
+            GPUMessage = "<b><color=red> GPU check failed: " + E.Message + "</color></b>";
+            GraphicsReady = true;
         }
     }
 

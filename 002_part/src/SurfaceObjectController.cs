@@ -237,9 +237,9 @@ public class SurfaceObjectController : MonoBehaviour
     /// </summary>
     public void UpdateVectors(int Step, bool iRedraw)
     {
-        // If neurons are not shown, function unnecessary
+        // If vectors are not shown, function unnecessary
         // If the surface is running, do nothing
-        if (!NeuronsShowing || MySurface.Running)
+        if (!VectorsShowing || MySurface.Running)
         {
             // But re-draw (if user pressed key)
             if (iRedraw && !MySurface.Running)
@@ -514,8 +514,8 @@ public class SurfaceObjectController : MonoBehaviour
                                       MySurface.MyResults.ElectricCampDistribution[Step][X, Y, Z].Y,
                                       MySurface.MyResults.ElectricCampDistribution[Step][X, Y, Z].Z);
         // Squashes the length with tanh, so lengths stay under 1 while direction is kept: a field
-        // of length 2 becomes length 0.964. A zero field gives 0/0 here.
-        float Multiplier = (float)System.Math.Tanh(NewPositions[0].magnitude) / NewPositions[0].magnitude;
+        // of length 2 becomes length 0.964. A zero field stays zero, so Redraw hides it.
+        float Multiplier = NewPositions[0].magnitude == 0 ? 0 : (float)System.Math.Tanh(NewPositions[0].magnitude) / NewPositions[0].magnitude;
         NewPositions[0] *= Multiplier;
 
         NewPositions[1] = -NewPositions[0];
@@ -530,7 +530,7 @@ public class SurfaceObjectController : MonoBehaviour
         NewPositions[0] = new Vector3(MySurface.MyResults.MagneticCampDistribution[Step][X, Y, Z].X,
                                       MySurface.MyResults.MagneticCampDistribution[Step][X, Y, Z].Y,
                                       MySurface.MyResults.MagneticCampDistribution[Step][X, Y, Z].Z);
-        float Multiplier = (float)System.Math.Tanh(NewPositions[0].magnitude) / NewPositions[0].magnitude;
+        float Multiplier = NewPositions[0].magnitude == 0 ? 0 : (float)System.Math.Tanh(NewPositions[0].magnitude) / NewPositions[0].magnitude;
         NewPositions[0] *= Multiplier;
 
         NewPositions[1] = -NewPositions[0];
