@@ -1,4 +1,3 @@
-using System.Collections;
 using System.IO;
 using System.Reflection;
 using MnesicSurfaceContainer;
@@ -19,7 +18,7 @@ public class L4_GpuTests
 
         var Cuda = new CudaUtilities();
         Cuda.GPUCheck();
-        Assert.Empty((ICollection)Cuda.GPUDevicesProperties);
+        Assert.Empty(Cuda.GPUDevicesProperties);
         Assert.Equal(-1, typeof(CudaUtilities).GetField("DeviceID", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Cuda));
     }
 }

@@ -389,29 +389,29 @@ public class GlobalUtilities : MonoBehaviour
         switch (Code)
         {   
             case ColorCode.Grey:
-                return new Color(100.0f/255.0f,100.0f/255.0f,100.0f/255.0f,(float)Alpha / 255.0f);
+                return new Color(100.0f/255.0f,100.0f/255.0f,100.0f/255.0f,Alpha / 255.0f);
             case ColorCode.DarkGrey:
-                return new Color(50.0f / 255.0f,50.0f/255.0f,50.0f/255.0f,(float)Alpha / 255.0f);
+                return new Color(50.0f / 255.0f,50.0f/255.0f,50.0f/255.0f,Alpha / 255.0f);
             case ColorCode.White:
-                return new Color(1,1,1,(float)Alpha/255.0f);
+                return new Color(1,1,1,Alpha/255.0f);
             case ColorCode.Red:
-                return new Color(255.0f/255.0f, 0, 0, (float)Alpha / 255.0f);
+                return new Color(255.0f/255.0f, 0, 0, Alpha / 255.0f);
             case ColorCode.Pink:
-            return new Color(255.0f / 255.0f, 0, 204.0f / 255.0f, (float)Alpha / 255.0f);
+            return new Color(255.0f / 255.0f, 0, 204.0f / 255.0f, Alpha / 255.0f);
             case ColorCode.Purple:
-                return new Color(192.0f/255.0f, 0, 255.0f/255.0f, (float)Alpha / 255.0f);
+                return new Color(192.0f/255.0f, 0, 255.0f/255.0f, Alpha / 255.0f);
             case ColorCode.Blue:
-                return new Color(18.0f/255.0f, 0, 255.0f/255.0f, (float)Alpha / 255.0f);
+                return new Color(18.0f/255.0f, 0, 255.0f/255.0f, Alpha / 255.0f);
             case ColorCode.Celest:
-                return new Color(0, 255.0f/255.0f, 246.0f/255.0f, (float)Alpha / 255.0f);
+                return new Color(0, 255.0f/255.0f, 246.0f/255.0f, Alpha / 255.0f);
             case ColorCode.Green:
-                return new Color(30.0f/255.0f, 255.0f/255.0f, 0, (float)Alpha / 255.0f);
+                return new Color(30.0f/255.0f, 255.0f/255.0f, 0, Alpha / 255.0f);
             case ColorCode.Yellow:
-                return new Color(255.0f/255.0f, 246.0f/255.0f, 0, (float)Alpha / 255.0f);
+                return new Color(255.0f/255.0f, 246.0f/255.0f, 0, Alpha / 255.0f);
             case ColorCode.Orange:
-                return new Color(255.0f/255.0f, 125.0f/255.0f, 0, (float)Alpha / 255.0f);
+                return new Color(255.0f/255.0f, 125.0f/255.0f, 0, Alpha / 255.0f);
             case ColorCode.Black:
-                return new Color(0,0,0,(float)Alpha / 255.0f);
+                return new Color(0,0,0,Alpha / 255.0f);
             // BlackTrans always has the same alpha of 180/255 and ignores Transparency.
             case ColorCode.BlackTrans:
                 return new Color(0, 0, 0, 0.7058824f);

@@ -289,7 +289,7 @@ public class SurfaceDefinitionController : MonoBehaviour
         long MyNeuronsMemory = 51 * MyNeuronsCount;
         //SurfaceMemory
         long MyPersistMem = 4 * MyStepsCount * (3 * MyNeuronsCount + 5 + MyAngleBins*MyAngleBins) + 12 * MyStepsCount * MyNeuronsCount * 2; // float = 4, [3= PolarCoord] [12 = CompactAxon] * [2 = Reserve]
-        MemoryPerSurfaceText.text = ((double)(MyNeuronsMemory + MyPersistMem)/1024d).ToString("0.00");
+        MemoryPerSurfaceText.text = ((MyNeuronsMemory + MyPersistMem)/1024d).ToString("0.00");
         //PopulationMemory
         long MyTotalMem = ((MyNeuronsMemory + MyPersistMem) * MyPopulationCount * 2)/(1024*1024); //* 2 For back up data.
         TotalMemoryText.text = MyTotalMem.ToString();

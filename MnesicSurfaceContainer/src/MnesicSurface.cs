@@ -147,24 +147,19 @@ namespace MnesicSurfaceContainer
 				// Results are taken from the operation data, so the arrays that Evaluate writes
 				// into belong to the caller.
 				MyResults = MyOpData.MyResults ;
-				var OpType = MyOpData.MyOperationType ;
-				switch ( OpType )
+				switch ( MyOpData.MyOperationType )
 				{
 					case OperationTypes.Genesis :
-						var MyGenesisData = ( OperationGenesisData ) MyOpData ;
-						Genesis ( MyGenesisData ) ;
+						Genesis ( ( OperationGenesisData ) MyOpData ) ;
 						break ;
 					case OperationTypes.Mutate :
-						var MyMutateData = ( OperationMutateData ) MyOpData ;
-						Mutate ( MyMutateData ) ;
+						Mutate ( ( OperationMutateData ) MyOpData ) ;
 						break ;
 					case OperationTypes.CrossOver :
-						var MyCrossOverData = ( OperationCrossOverData ) MyOpData ;
-						Crossover ( MyCrossOverData ) ;
+						Crossover ( ( OperationCrossOverData ) MyOpData ) ;
 						break ;
 					case OperationTypes.Clone :
-						var MyCloneData = ( OperationCloneData ) MyOpData ;
-						CloneOp ( MyCloneData ) ;
+						CloneOp ( ( OperationCloneData ) MyOpData ) ;
 						break ;
 					case OperationTypes.Evaluate :
 						break ;
@@ -663,8 +658,7 @@ namespace MnesicSurfaceContainer
 				// ActivationEndurance steps.
 				if ( IterationsOfActivation < MaxActivationEndurance )
 				{
-					var ScalingFunction = MyDescription.Neurons[CntX , CntY , CntZ].ActivationFunction ;
-					switch ( ScalingFunction )
+					switch ( MyDescription.Neurons[CntX , CntY , CntZ].ActivationFunction )
 					{
 						case ActivationFunctions.Impulse :
 							if ( IterationsOfActivation > MaxActivationEndurance )
@@ -750,11 +744,10 @@ namespace MnesicSurfaceContainer
 
 				if ( RVectorMag != 0 )
 				{
-					var r3 = 3 ;
 					var ElectricCampCalc = CurrDensityVector.Mult ( CurrDensityMag ) ;
 					// The electric term is (3(p·r̂)r̂ - p)/|r|³, with p the scaled current
 					// direction.
-					ElectricCampCalc = RVectorNorm.Mult ( r3*ElectricCampCalc.Dot ( RVectorNorm ) ) ;
+					ElectricCampCalc = RVectorNorm.Mult ( 3*ElectricCampCalc.Dot ( RVectorNorm ) ) ;
 					ElectricCampCalc = ElectricCampCalc.Subtract ( CurrDensityVector.Mult ( CurrDensityMag ) ) ;
 					ElectricCamp = ElectricCampCalc.Mult ( ( float ) ( 1 / Math.Pow ( RVectorMag , 3 ) ) ) ;
 					var MagneticCampCalc = CurrDensityVector.Cross ( RVectorNorm ) ;
@@ -781,16 +774,12 @@ namespace MnesicSurfaceContainer
 
 		private string GetTrace ( Exception E )
 		{
-			var st = new StackTrace ( E , true ) ;
-			return st.ToString ( ) ;
+			return new StackTrace ( E , true ).ToString ( ) ;
 		}
 
 		private int GetLine ( Exception E )
 		{
-			var st = new StackTrace ( E , true ) ;
-			var frame = st.GetFrame ( 0 ) ;
-			var line = frame.GetFileLineNumber ( ) ;
-			return line ;
+			return new StackTrace ( E , true ).GetFrame ( 0 ).GetFileLineNumber ( ) ;
 		}
 
 		[Conditional ( "DEBUG" )]

@@ -246,7 +246,7 @@ namespace MnesicSurfaceContainer
 				}	else if (Strength > MyRandom.NextDouble()) { ActivationEndurance = (byte)Math.Floor(MyRandom.Next(MaxActivationEndurance-3)+3.0);	}
 				// Drawn from MinRefractoryPeriod up to MaxRefractoryPeriod-1; Random.Next throws
 				// if Max is below Min.
-				if (Strength > MyRandom.NextDouble()) { RefractoryPeriod					= (byte)Math.Floor((double)MyRandom.Next(MaxRefractoryPeriod - MinRefractoryPeriod) + (double)MinRefractoryPeriod);			}
+				if (Strength > MyRandom.NextDouble()) { RefractoryPeriod					= (byte)Math.Floor((double)MyRandom.Next(MaxRefractoryPeriod - MinRefractoryPeriod) + MinRefractoryPeriod);			}
 			}
 			
 			public string GetParams()

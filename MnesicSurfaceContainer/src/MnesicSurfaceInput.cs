@@ -246,8 +246,8 @@ namespace MnesicSurfaceContainer
 			// Block size is the floor of frame size over grid size, so leftover edge pixels are
 			// ignored; a frame smaller than the grid makes the block empty and the average divides
 			// by zero.
-			var	PixelsCountX	= (int)Math.Floor((float)CurrFrame.GetLength(0) / (float)GranularityX);
-			var	PixelsCountY	= (int)Math.Floor((float)CurrFrame.GetLength(1) / (float)GranularityY);
+			var	PixelsCountX	= (int)Math.Floor((float)CurrFrame.GetLength(0) / GranularityX);
+			var	PixelsCountY	= (int)Math.Floor((float)CurrFrame.GetLength(1) / GranularityY);
 			
 			float	Total = 0;
 			var	StartX= CntX*PixelsCountX;

@@ -21,7 +21,7 @@ namespace MnesicSurfaceContainer
         /// </summary>
         public MnesicSurface[] CurrentPopulation;
         private MnesicSurface[] NextPopulation;
-        public Population.Flags MyFlags = new Population.Flags();
+        public Flags MyFlags = new Flags();
         public Action<string> LogOut;
         private int DebugLogVerbosity;
         private Vector3Short MyGranularity;
@@ -113,7 +113,7 @@ namespace MnesicSurfaceContainer
             // operations by comparing the surface index against running sums of these counts.
             if (iTotPopulation != iCrossOverPop + iMutatePop + iCopyPop + iNewPop)
                 throw new Exception("Inconsistent passed populations.");
-            Population.Flags.Running = true;
+            Flags.Running = true;
             this.MyFlags.GenerationCount = 0;
             this.TotPopulation = iTotPopulation;
             this.CrossOverPop = iCrossOverPop;
@@ -141,7 +141,7 @@ namespace MnesicSurfaceContainer
         {
             if (Example == null)
                 throw new Exception("Will not use null surface for the population.");
-            Population.Flags.Running = true;
+            Flags.Running = true;
             this.MyFlags.GenerationCount = 0;
             this.TotPopulation = iTotPopulation;
             this.TotThreads = iThreads;
@@ -160,7 +160,7 @@ namespace MnesicSurfaceContainer
         /// </summary>
         public void StepOnce(int iTotPopulation, int iCrossOverPop, int iMutatePop, int iCopyPop, int iNewPop, float iMutateStrength, int iThreads, int iStreams, int iScoreFunction, float[] iScoreParams, bool iCPU_N_GPU, int iDebugLogVerbosity = 0)
         {
-            Population.Flags.Running = true;
+            Flags.Running = true;
             this.TotPopulation = iTotPopulation;
             this.CrossOverPop = iCrossOverPop;
             this.MutatePop = iMutatePop;
@@ -180,7 +180,7 @@ namespace MnesicSurfaceContainer
         {
             try
             {
-                Population.Flags.Running = true;
+                Flags.Running = true;
                 this.TotPopulation = iTotPopulation;
                 this.CrossOverPop = iCrossOverPop;
                 this.MutatePop = iMutatePop;
@@ -211,7 +211,7 @@ namespace MnesicSurfaceContainer
                 this.MyFlags.Messages = new List<string>();
                 // Genesis mode creates every member from scratch, whatever the operation counts
                 // are.
-                List<Population.ThreadsData>[] threadSets = this.CutIntoThreads(true, false, null);
+                List<ThreadsData>[] threadSets = this.CutIntoThreads(true, false, null);
                 for (int index = 0; index < threadSets.Length; ++index)
                     ThreadPool.QueueUserWorkItem(new WaitCallback(this.LaunchSetOfSurfaces), threadSets[index]);
                 this.WaitForAllThreadsToFinish();
@@ -227,11 +227,11 @@ namespace MnesicSurfaceContainer
                 this.MyFlags.LastProcessTook = this.MyStopwatch.Elapsed;
                 // Both lockers are pulsed here, because a single pass is both one generation and
                 // the whole run.
-                Population.Flags.Running = false;
-                lock (Population.Flags.WholeProcessLocker)
-                    Monitor.Pulse(Population.Flags.WholeProcessLocker);
-                lock (Population.Flags.OneGenLocker)
-                    Monitor.Pulse(Population.Flags.OneGenLocker);
+                Flags.Running = false;
+                lock (Flags.WholeProcessLocker)
+                    Monitor.Pulse(Flags.WholeProcessLocker);
+                lock (Flags.OneGenLocker)
+                    Monitor.Pulse(Flags.OneGenLocker);
             }
             catch (Exception ex)
             {
@@ -249,7 +249,7 @@ namespace MnesicSurfaceContainer
                 this.MyFlags.Messages = new List<string>();
                 MnesicSurface example = (MnesicSurface)Data;
                 // ForceCopy makes every slot an OperationCloneData of the example.
-                List<Population.ThreadsData>[] threadSets = this.CutIntoThreads(true, true, example);
+                List<ThreadsData>[] threadSets = this.CutIntoThreads(true, true, example);
                 // Busy-waits until the example has been evaluated against the current input. This
                 // keeps it from being cloned with stale results.
                 while (example.LastEvaluated < MnesicSurface.MyInput.LastModified)
@@ -264,11 +264,11 @@ namespace MnesicSurfaceContainer
                 this.ShiftBuffers();
                 this.MyStopwatch.Stop();
                 this.MyFlags.LastProcessTook = this.MyStopwatch.Elapsed;
-                Population.Flags.Running = false;
-                lock (Population.Flags.WholeProcessLocker)
-                    Monitor.Pulse(Population.Flags.WholeProcessLocker);
-                lock (Population.Flags.OneGenLocker)
-                    Monitor.Pulse(Population.Flags.OneGenLocker);
+                Flags.Running = false;
+                lock (Flags.WholeProcessLocker)
+                    Monitor.Pulse(Flags.WholeProcessLocker);
+                lock (Flags.OneGenLocker)
+                    Monitor.Pulse(Flags.OneGenLocker);
             }
             catch (Exception ex)
             {
@@ -284,7 +284,7 @@ namespace MnesicSurfaceContainer
                 this.MyStopwatch.Reset();
                 this.MyStopwatch.Start();
                 this.MyFlags.Messages = new List<string>();
-                List<Population.ThreadsData>[] threadSets = this.CutIntoThreads(false, false, null);
+                List<ThreadsData>[] threadSets = this.CutIntoThreads(false, false, null);
                 for (int index = 0; index < threadSets.Length; ++index)
                     ThreadPool.QueueUserWorkItem(new WaitCallback(this.LaunchSetOfSurfaces), threadSets[index]);
                 this.WaitForAllThreadsToFinish();
@@ -295,11 +295,11 @@ namespace MnesicSurfaceContainer
                 ++this.MyFlags.GenerationCount;
                 this.MyStopwatch.Stop();
                 this.MyFlags.LastProcessTook = this.MyStopwatch.Elapsed;
-                Population.Flags.Running = false;
-                lock (Population.Flags.WholeProcessLocker)
-                    Monitor.Pulse(Population.Flags.WholeProcessLocker);
-                lock (Population.Flags.OneGenLocker)
-                    Monitor.Pulse(Population.Flags.OneGenLocker);
+                Flags.Running = false;
+                lock (Flags.WholeProcessLocker)
+                    Monitor.Pulse(Flags.WholeProcessLocker);
+                lock (Flags.OneGenLocker)
+                    Monitor.Pulse(Flags.OneGenLocker);
             }
             catch (Exception ex)
             {
@@ -320,7 +320,7 @@ namespace MnesicSurfaceContainer
                 int totGenerations = (int)Data;
                 for (int i = 0; i < totGenerations; ++i)
                 {
-                    List<Population.ThreadsData>[] threadSets = this.CutIntoThreads(false, false, null);
+                    List<ThreadsData>[] threadSets = this.CutIntoThreads(false, false, null);
                     for (int index = 0; index < threadSets.Length; ++index)
                         ThreadPool.QueueUserWorkItem(new WaitCallback(this.LaunchSetOfSurfaces), threadSets[index]);
                     this.WaitForAllThreadsToFinish();
@@ -328,23 +328,21 @@ namespace MnesicSurfaceContainer
                         this.MyCudaUtilities.GPUEvaluate(this.NextPopulation, this.MyGranularity, MnesicSurface.MyInput.GetTotalSteps(), this.GPUStreams, this.ScoreFunction, this.ScoreParams, this.DebugLogVerbosity);
                     this.ShiftBuffers();
                     this.SortSurfaces();
-                    Action<string> logOut = this.LogOut;
-                    if (logOut != null)
-                        logOut("Best surface : " + this.CurrentPopulation[0].GetName());
+                    this.LogOut?.Invoke("Best surface : " + this.CurrentPopulation[0].GetName());
                     ++this.MyFlags.GenerationCount;
                     // The per-generation pulse lets a waiting caller read each result while the
                     // run carries on.
-                    lock (Population.Flags.OneGenLocker)
-                        Monitor.Pulse(Population.Flags.OneGenLocker);
-                    if (Population.Flags.StopGeneration)
+                    lock (Flags.OneGenLocker)
+                        Monitor.Pulse(Flags.OneGenLocker);
+                    if (Flags.StopGeneration)
                         break;
-                    Population.Flags.TakeMultiStepResults = true;
+                    Flags.TakeMultiStepResults = true;
                 }
                 this.MyStopwatch.Stop();
                 this.MyFlags.LastProcessTook = this.MyStopwatch.Elapsed;
-                Population.Flags.Running = false;
-                lock (Population.Flags.WholeProcessLocker)
-                    Monitor.Pulse(Population.Flags.WholeProcessLocker);
+                Flags.Running = false;
+                lock (Flags.WholeProcessLocker)
+                    Monitor.Pulse(Flags.WholeProcessLocker);
             }
             catch (Exception ex)
             {
@@ -353,17 +351,17 @@ namespace MnesicSurfaceContainer
             }
         }
 
-        private List<Population.ThreadsData>[] CutIntoThreads(bool Genesis, bool ForceCopy, MnesicSurface Example = null)
+        private List<ThreadsData>[] CutIntoThreads(bool Genesis, bool ForceCopy, MnesicSurface Example = null)
         {
             // Never more workers than surfaces. For example, 8 threads and 5 surfaces give 5 sets
             // of one surface each.
             int length = Math.Min(this.TotThreads, this.TotPopulation);
-            List<Population.ThreadsData>[] threadsDataListArray = new List<Population.ThreadsData>[length];
+            List<ThreadsData>[] threadsDataListArray = new List<ThreadsData>[length];
             // Recreated on every call, so the completion flags always match the number of sets
             // queued in this pass.
             this.MyFlags.ThreadsFinished = new bool[length];
             for (int index = 0; index < length; ++index)
-                threadsDataListArray[index] = new List<Population.ThreadsData>();
+                threadsDataListArray[index] = new List<ThreadsData>();
             Random random = new Random();
             Random[] randomArray = new Random[length];
             MnesicSurfaceResults[] surfaceResultsArray = new MnesicSurfaceResults[length];
@@ -377,7 +375,7 @@ namespace MnesicSurfaceContainer
             int surfaceIndex = 0;
             // Parent pairs are walked as (0,1), (0,2), ... For example, CrossOverPop = 2 gives
             // ceil(0.5 + sqrt(4.25)) = ceil(2.56) = 3.
-            int parentLimit = (int)Math.Ceiling(0.5 + Math.Sqrt((double)(0.25f + 2 * this.CrossOverPop)));
+            int parentLimit = (int)Math.Ceiling(0.5 + Math.Sqrt(0.25f + 2 * this.CrossOverPop));
             int firstParent = 0;
             int secondParent = 1;
             int mutateIndex = 0;
@@ -391,7 +389,7 @@ namespace MnesicSurfaceContainer
                     // Every surface gets its own results, which it keeps as MyResults after Execute.
                     surfaceResultsArray[index] = new MnesicSurfaceResults();
                     surfaceResultsArray[index].ResetDimentions(this.MyGranularity.X, this.MyGranularity.Y, this.MyGranularity.Z, MnesicSurface.MyInput.GetTotalSteps());
-                    Population.ThreadsData threadsData = new Population.ThreadsData();
+                    ThreadsData threadsData = new ThreadsData();
                     threadsData.SurfaceIndex = surfaceIndex;
                     if (Genesis & ForceCopy)
                     {
@@ -439,15 +437,15 @@ namespace MnesicSurfaceContainer
         {
             try
             {
-                List<Population.ThreadsData> threadsDataList = (List<Population.ThreadsData>)Data;
+                List<ThreadsData> threadsDataList = (List<ThreadsData>)Data;
                 for (int index = 0; index < threadsDataList.Count; ++index)
                     this.NextPopulation[threadsDataList[index].SurfaceIndex].Execute(threadsDataList[index].MyData);
-                lock (Population.Flags.ThreadLocker)
+                lock (Flags.ThreadLocker)
                 {
                     // Sets are dealt round-robin, so the first surface index in a set equals that
                     // set's index. This makes it a valid slot in ThreadsFinished.
                     this.MyFlags.ThreadsFinished[threadsDataList[0].SurfaceIndex] = true;
-                    Monitor.Pulse(Population.Flags.ThreadLocker);
+                    Monitor.Pulse(Flags.ThreadLocker);
                 }
             }
             catch (Exception ex)
@@ -459,12 +457,12 @@ namespace MnesicSurfaceContainer
 
         private void WaitForAllThreadsToFinish()
         {
-            lock (Population.Flags.ThreadLocker)
+            lock (Flags.ThreadLocker)
             {
                 // The loop re-checks after every pulse, because each worker pulses once and any of
                 // them may finish first.
                 while (!this.AllThreadsFinished())
-                    Monitor.Wait(Population.Flags.ThreadLocker);
+                    Monitor.Wait(Flags.ThreadLocker);
             }
         }
 
@@ -502,7 +500,7 @@ namespace MnesicSurfaceContainer
         {
             // The order is decided entirely by ScoreIComparerClass, and CutIntoThreads relies on
             // the best member being first.
-            Array.Sort<MnesicSurface>(this.CurrentPopulation, new MnesicSurface.ScoreIComparerClass());
+            Array.Sort(this.CurrentPopulation, new MnesicSurface.ScoreIComparerClass());
         }
 
         private bool AllThreadsFinished()
