@@ -786,10 +786,10 @@ public class GeneticsController : MonoBehaviour
 
             if (SelectedSurfaces.Count == 2)
             {
-                Vector3Short zomm0Gran = SelectedSurfaces[0].GetGranularity();
-                Vector3Short zomm1Gran = SelectedSurfaces[1].GetGranularity();
+                Vector3Short FirstGranularity = SelectedSurfaces[0].GetGranularity();
+                Vector3Short SecondGranularity = SelectedSurfaces[1].GetGranularity();
 
-                bool Different = zomm0Gran.X != zomm1Gran.X || zomm0Gran.Y != zomm1Gran.Y || zomm0Gran.Z != zomm1Gran.Z;
+                bool Different = FirstGranularity.X != SecondGranularity.X || FirstGranularity.Y != SecondGranularity.Y || FirstGranularity.Z != SecondGranularity.Z;
                 if (Different)
                 {
                     string ErrorMessage = "Surfaces " + SelectedSurfaces[0].GetName() + " and " + SelectedSurfaces[1].GetName() + " have different input sizes, thus cannot be compared. " + SelectedSurfaces[0].GetName() + " has been deselected.";

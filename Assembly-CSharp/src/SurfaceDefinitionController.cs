@@ -104,9 +104,9 @@ public class SurfaceDefinitionController : MonoBehaviour
         CurrPath = Application.dataPath;
         // The helper executable is stored as a TextAsset and written out to disk here. This must
         // happen before the work item is queued, since DoNvidiaStuff starts it.
-        string CurrPath2 = CurrPath + "/Resources/CheckNvidia.exe";
+        string CheckNvidiaPath = CurrPath + "/Resources/CheckNvidia.exe";
         TextAsset bindata = Resources.Load("CheckNvidia", typeof(TextAsset)) as TextAsset;
-        System.IO.File.WriteAllBytes(CurrPath2, bindata.bytes);
+        System.IO.File.WriteAllBytes(CheckNvidiaPath, bindata.bytes);
 
         MyCudaUtilities = new CudaUtilities();
 
@@ -330,12 +330,12 @@ public class SurfaceDefinitionController : MonoBehaviour
                 {
                     DriverRecognized = true;
                     string ResourcesPath = (string)Data;
-                    System.Diagnostics.Process extern1 = new System.Diagnostics.Process();
-                    extern1.StartInfo.FileName = CurrPath + "/Resources/CheckNvidia.exe";
-                    extern1.StartInfo.Arguments = ResourcesPath;
-                    extern1.Start();
-                    extern1.WaitForExit();
-                    extern1.Close();
+                    System.Diagnostics.Process CheckNvidiaProcess = new System.Diagnostics.Process();
+                    CheckNvidiaProcess.StartInfo.FileName = CurrPath + "/Resources/CheckNvidia.exe";
+                    CheckNvidiaProcess.StartInfo.Arguments = ResourcesPath;
+                    CheckNvidiaProcess.Start();
+                    CheckNvidiaProcess.WaitForExit();
+                    CheckNvidiaProcess.Close();
                     // This file is produced by the helper process above. The read happens only
                     // after WaitForExit, so the file is complete.
                     string[] GPUInfo = System.IO.File.ReadAllLines(CurrPath + "/Resources/GraphicCards.txt");

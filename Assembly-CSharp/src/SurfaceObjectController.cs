@@ -341,12 +341,12 @@ public class SurfaceObjectController : MonoBehaviour
         float NewTransparency, NewColor;
 
         // Calculate the opacity which depends on the size of the array
-        float NeuranSize = (VectorsRenderers.GetLength(0) +
+        float MeanGridSize = (VectorsRenderers.GetLength(0) +
                             VectorsRenderers.GetLength(1) +
                             VectorsRenderers.GetLength(2)) / 3;
         // Opacity shrinks as the grid grows so stacked cells stay see-through; a mean size of 4
         // gives 20 / 1024 ≈ 0.0195.
-        float Multiplier = 20f / (256f * NeuranSize);
+        float Multiplier = 20f / (256f * MeanGridSize);
 
         // If illustration
         if (Illustration || DefaultNLoad)

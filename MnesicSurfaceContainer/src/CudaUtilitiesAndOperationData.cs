@@ -713,7 +713,7 @@ public class OperationGenesisData : OperationData //Just Constructor Values - no
 /// <summary>
 /// Carries one parent to be replicated.
 /// </summary>
-public class OperationCloneData : OperationData //A MeanSurface Object as an altering entity - the child will bea replica of the parent
+public class OperationCloneData : OperationData //A MnesicSurface Object as an altering entity - the child will bea replica of the parent
 {
     public MnesicSurface Parent { get; }
 
@@ -726,7 +726,7 @@ public class OperationCloneData : OperationData //A MeanSurface Object as an alt
 /// <summary>
 /// Carries one parent and the mutation strength.
 /// </summary>
-public class OperationMutateData : OperationData //A MeanSurface Object as an altering entity and a mutative intensity
+public class OperationMutateData : OperationData //A MnesicSurface Object as an altering entity and a mutative intensity
 {
     public MnesicSurface Parent { get; }
     public float Strength { get; }
@@ -740,7 +740,7 @@ public class OperationMutateData : OperationData //A MeanSurface Object as an al
 /// <summary>
 /// Carries the two parents to be combined.
 /// </summary>
-public class OperationCrossOverData : OperationData //Two Parents MeanSurfaces
+public class OperationCrossOverData : OperationData //Two Parents MnesicSurfaces
 {
     public MnesicSurface Parent1 { get; }
     public MnesicSurface Parent2 { get; }
